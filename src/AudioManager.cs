@@ -105,7 +105,7 @@ namespace PhysicsDemolition
 
             _soundItems = new Dictionary<SoundItemID, SoundItem>();
             
-            _soundItems.Add(SoundItemID.BlockJetpack, new SoundItem
+            _soundItems.Add(SoundItemID.Alarm, new SoundItem
             {
                 PitchVariance = 1.0f,
                 MaxSoundsPerSecond = 4.0f,
@@ -128,7 +128,7 @@ namespace PhysicsDemolition
                 }
             });
 
-            _soundItems.Add(SoundItemID.BlockFall, new SoundItem
+            _soundItems.Add(SoundItemID.BlockFear, new SoundItem
             {
                 PitchVariance = 0.1f,
                 MaxSoundsPerSecond = 4.0f,
@@ -141,7 +141,7 @@ namespace PhysicsDemolition
                 }
             });
 
-            _soundItems.Add(SoundItemID.BlockFallHigh, new SoundItem
+            _soundItems.Add(SoundItemID.BlockRope, new SoundItem
             {
                 PitchVariance = 0.1f,
                 MaxSoundsPerSecond = 4.0f,
@@ -154,7 +154,7 @@ namespace PhysicsDemolition
                 }
             });
 
-            _soundItems.Add(SoundItemID.BlockLaunch, new SoundItem
+            _soundItems.Add(SoundItemID.BlockFly, new SoundItem
             {
                 PitchVariance = 0.15f,
                 MaxSoundsPerSecond = 4.0f,
@@ -169,7 +169,7 @@ namespace PhysicsDemolition
                 }
             });
 
-            _soundItems.Add(SoundItemID.BlockOnGoalButtonPressed, new SoundItem()
+            _soundItems.Add(SoundItemID.BlockScoreEffect, new SoundItem()
             {
                 PitchVariance = 0.1f,
                 MaxSoundsPerSecond = 4.0f,
@@ -180,7 +180,7 @@ namespace PhysicsDemolition
                 }
             });
 
-            _soundItems.Add(SoundItemID.BlockOnGoalSecondaryButtonPressed, new SoundItem
+            _soundItems.Add(SoundItemID.BlockScoreVoice, new SoundItem
             {
                 PitchVariance = 0.1f,
                 MaxSoundsPerSecond = 4.0f,
@@ -191,7 +191,7 @@ namespace PhysicsDemolition
                 }
             });
 
-            _soundItems.Add(SoundItemID.BlockOnGoalAnotherButtonPressed, new SoundItem
+            _soundItems.Add(SoundItemID.BlockScoreHighCombo, new SoundItem
             {
                 PitchVariance = 0.2f,
                 MaxSoundsPerSecond = 4.0f,
@@ -203,7 +203,7 @@ namespace PhysicsDemolition
                 }
             });
 
-            _soundItems.Add(SoundItemID.CollisionLight, new SoundItem
+            _soundItems.Add(SoundItemID.CollisionWeak, new SoundItem
             {
                 PitchVariance = 1.0f,
                 MaxSoundsPerSecond = 4.0f,
@@ -214,7 +214,7 @@ namespace PhysicsDemolition
                 }
             });
 
-            _soundItems.Add(SoundItemID.CollisionHeavy, new SoundItem
+            _soundItems.Add(SoundItemID.CollisionMedium, new SoundItem
             {
                 PitchVariance = 1.0f,
                 MaxSoundsPerSecond = 4.0f,
@@ -229,7 +229,7 @@ namespace PhysicsDemolition
                 }
             });
 
-            _soundItems.Add(SoundItemID.CollisionVeryHeavy, new SoundItem
+            _soundItems.Add(SoundItemID.CollisionStrong, new SoundItem
             {
                 PitchVariance = 1.0f,
                 MaxSoundsPerSecond = 4.0f,
@@ -252,7 +252,7 @@ namespace PhysicsDemolition
 
        
 
-            _soundItems.Add(SoundItemID.Bomb, new SoundItem()
+            _soundItems.Add(SoundItemID.Explosion, new SoundItem()
             {
                 PitchVariance = 1.0f,
                 MaxSoundsPerSecond = 4.0f,
@@ -264,7 +264,7 @@ namespace PhysicsDemolition
                 }
             });
 
-            _soundItems.Add(SoundItemID.BombTick, new SoundItem()
+            _soundItems.Add(SoundItemID.Hiss, new SoundItem()
             {
                 PitchVariance = 0.0f,
                 MaxSoundsPerSecond = 4.0f,
@@ -280,7 +280,7 @@ namespace PhysicsDemolition
             AddSoundSimple(SoundItemID.MenuMove, Game.Content.Load<SoundEffect>("Audio/Menus/menu_move_01"), 0f);
             AddSoundSimple(SoundItemID.MenuSelect, Game.Content.Load<SoundEffect>("Audio/Menus/menu_select_01"), 0f);
 
-            _soundItems.Add(SoundItemID.RopeAttached, new SoundItem()
+            _soundItems.Add(SoundItemID.RopeAttach, new SoundItem()
             {
                 PitchVariance = 0.1f,
                 MaxSoundsPerSecond = 4.0f,
@@ -290,7 +290,7 @@ namespace PhysicsDemolition
                 }
             });
 
-            _soundItems.Add(SoundItemID.RopeReachedEnd, new SoundItem()
+            _soundItems.Add(SoundItemID.RopeStretch, new SoundItem()
             {
                 PitchVariance = 0,
                 MaxSoundsPerSecond = 4.0f,
@@ -300,7 +300,7 @@ namespace PhysicsDemolition
                 }
             });
 
-            _soundItems.Add(SoundItemID.RopeDetached, new SoundItem()
+            _soundItems.Add(SoundItemID.RopeSnap, new SoundItem()
             {
                 PitchVariance = 0.1f,
                 MaxSoundsPerSecond = 4.0f,
@@ -311,7 +311,7 @@ namespace PhysicsDemolition
                 }
             });
 
-            _soundItems.Add(SoundItemID.RopeDropped, new SoundItem()
+            _soundItems.Add(SoundItemID.RopeRelease, new SoundItem()
             {
                 PitchVariance = 0.5f,
                 MaxSoundsPerSecond = 4.0f,
@@ -335,7 +335,7 @@ namespace PhysicsDemolition
                 }
             });
 
-            _soundItems.Add(SoundItemID.GameLostMessage, new SoundItem
+            _soundItems.Add(SoundItemID.Failure, new SoundItem
             {
                 PitchVariance = 0.1f,
                 MaxSoundsPerSecond = 4.0f,
@@ -347,7 +347,7 @@ namespace PhysicsDemolition
                 }
             });
 
-            _soundItems.Add(SoundItemID.BlockRunsOutOfFuel, new SoundItem
+            _soundItems.Add(SoundItemID.Hurry, new SoundItem
             {
                 PitchVariance = 0.1f,
                 MaxSoundsPerSecond = 4.0f,
@@ -359,7 +359,7 @@ namespace PhysicsDemolition
                 }
             });
 
-            _soundItems.Add(SoundItemID.BlockRunsOutOfFuelIteration, new SoundItem
+            _soundItems.Add(SoundItemID.HurryMore, new SoundItem
             {
                 PitchVariance = 0.1f,
                 MaxSoundsPerSecond = 4.0f,

@@ -205,7 +205,7 @@ namespace PhysicsDemolition
             _lineBrush = new LineBrush(4, lineColor);
             _lineBrush.Load(Game1.GraphicsDevice);
 
-            if (_blockPersonality == BlockPersonality.Gerbil || _blockPersonality == BlockPersonality.Default)
+            if (_blockPersonality == BlockPersonality.Gerbil || _blockPersonality == BlockPersonality.FailureGerbil)
             {
                 _animationController = new AnimationController(_screenManager.AnimationRepository, this);
             }
@@ -260,7 +260,7 @@ namespace PhysicsDemolition
 
                     SetTextureRectangleScale(false, null);
                 }
-                else if (_blockPersonality == BlockPersonality.Default)
+                else if (_blockPersonality == BlockPersonality.FailureGerbil)
                 {
                     _expressionState = ExpressionState.Idle;
                     _imageColorString = "Red";
@@ -285,7 +285,7 @@ namespace PhysicsDemolition
 
                     SetTextureRectangleScale(true, "Gerbil_Background_Pyramid");
                 }
-                else if (_blockPersonality == BlockPersonality.Default)
+                else if (_blockPersonality == BlockPersonality.FailureGerbil)
                 {
                     _expressionState = ExpressionState.Idle;
                     _imageColorString = "Red";
@@ -329,7 +329,7 @@ namespace PhysicsDemolition
 
             if (_blockStyle == BlockStyle.Rectangle)
             {
-                if (_blockPersonality == BlockPersonality.Gerbil || _blockPersonality == BlockPersonality.IronGerbil || _blockPersonality == BlockPersonality.Default)
+                if (_blockPersonality == BlockPersonality.Gerbil || _blockPersonality == BlockPersonality.IronGerbil || _blockPersonality == BlockPersonality.FailureGerbil)
                 {
                     AddToOriginList(_blockOriginList, _imageConfigString, _rectangle.Value, Vector2.Zero);
                 }
@@ -511,7 +511,7 @@ namespace PhysicsDemolition
 
             if (!_body.IsGameplayRelevant) { return; }
 
-            if (_blockPersonality != BlockPersonality.Gerbil && _blockPersonality != BlockPersonality.IronGerbil && _blockPersonality != BlockPersonality.Default) { return; }
+            if (_blockPersonality != BlockPersonality.Gerbil && _blockPersonality != BlockPersonality.IronGerbil && _blockPersonality != BlockPersonality.FailureGerbil) { return; }
             
             if (_blockPersonality == BlockPersonality.Gerbil)
             {
@@ -746,7 +746,7 @@ namespace PhysicsDemolition
 
         public void FailureCollisionHappened()
         {
-            if (_blockPersonality == BlockPersonality.Default && _blockStyle == BlockStyle.Pyramid)
+            if (_blockPersonality == BlockPersonality.FailureGerbil && _blockStyle == BlockStyle.Pyramid)
             {
                 _expressionState = ExpressionState.AlarmedDueToHit;
             }

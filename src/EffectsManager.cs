@@ -106,7 +106,7 @@ namespace PhysicsDemolition
 
             // Load Various Particle Particle Effects
             _particleEffectsServices = new List<ParticleEffect>();
-            for (int i = 0; i < (int)ParticleEffectType.Length; i++)
+            for (int i = 0; i < (int)ParticleEffectType.Maximum; i++)
             {
                 string s = "Emitters\\" + (ParticleEffectType)i;
 

@@ -64,7 +64,7 @@ namespace PhysicsDemolition
         {
             _blinkIntervalTimer -= elapsedTime;
 
-            if (EyeState == EyeState.Regular)
+            if (EyeState == EyeState.Tracking)
             {
                 //define target to focus on
                 if (EyeStateTracking == EyeStateTracking.Cursor)
@@ -90,7 +90,7 @@ namespace PhysicsDemolition
                 _eyeAngle = dir.ToRadians();
 
                 //handle eyes directions
-                if (_block.ExpressionState == ExpressionState.None)
+                if (_block.ExpressionState == ExpressionState.Idle)
                 {
                     if (_imageEyeDirectionString != GetImageEyeDirectionString(_eyeAngle) && _isBlinking == false)
                     {
@@ -145,7 +145,7 @@ namespace PhysicsDemolition
             Color colorWithAlpha = Color.White;
             colorWithAlpha.A = drawAlpha;
 
-            if (EyeState == EyeState.Regular)
+            if (EyeState == EyeState.Tracking)
             {
                 //draw eyes
                 foreach (Vector2 eyeOrigin in _eyeOriginList)

@@ -327,7 +327,7 @@ namespace PhysicsDemolition
                 LevelCompletionStatus status = GetLevelStatus(levelnumbertotest);
 
                 // must at least complete each level
-                if (status < LevelCompletionStatus.Complete)
+                if (status < LevelCompletionStatus.Completed)
                     return false;
 
                 // wipeoutable levels must have been wiped out

@@ -278,7 +278,7 @@ namespace PhysicsDemolition
                     }
 
                 }
-                else if (_screenManager.LevelRepository.GetLevelStatus(nextLevelNumber) == PuzzleLevelStatus.Unavailable)
+                else if (_screenManager.LevelRepository.GetLevelStatus(nextLevelNumber) == LevelCompletionStatus.Locked)
                 {
 
                     int index = MenuEntries.IndexOf(_skipSiteMenuEntry);

@@ -130,7 +130,7 @@ namespace PhysicsDemolition
         public void Draw(GameTime gameTime, SpriteBatch spriteBatch, SpriteFont spriteFont)
         {
             // don't display anything if we are in default mode
-            if (_gameScreen.LightingStatus != LightingStatus.DefaultDrawMethod)
+            if (_gameScreen.LightingStatus != LightingStatus.Off)
             {
                 
                 // Apply a nice little bob to the display
