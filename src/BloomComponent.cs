@@ -134,8 +134,8 @@ namespace PhysicsDemolition
             width /= 2;
             height /= 2;
 
-            renderTarget1 = new RenderTarget2D(GraphicsDevice, width, height, 1, format);
-            renderTarget2 = new RenderTarget2D(GraphicsDevice, width, height, 1, format);
+            renderTarget1 = new RenderTarget2D(GraphicsDevice, width, height, false, format, DepthFormat.None);
+            renderTarget2 = new RenderTarget2D(GraphicsDevice, width, height, false, format, DepthFormat.None);
         }
 
 

@@ -204,7 +204,7 @@ namespace PhysicsDemolition
             _graphicsDeviceService = (IGraphicsDeviceService)game.Services.GetService(typeof(IGraphicsDeviceService));
 
             // unload the screen resources when the game exits
-            game.Exiting += new EventHandler(Game_Exiting);
+            game.Exiting += Game_Exiting;
 
             if (_graphicsDeviceService == null)
             {
@@ -595,7 +595,7 @@ namespace PhysicsDemolition
 
             // The alpha is cast to a byte without a range check, so 0 to 255 map directly and
             // larger values wrap; 300 becomes 44.
-            _spriteBatch.Draw(blankTexture, new Rectangle(0, 0, Game1.ScreenX, Game1.ScreenY), new Color(0, 0, 0, (byte)alpha));
+            _spriteBatch.Draw(blankTexture, new Rectangle(0, 0, Game1.ScreenX, Game1.ScreenY), new Color((byte)0, (byte)0, (byte)0, (byte)alpha));
 
             _spriteBatch.End();
         }

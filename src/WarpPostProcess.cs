@@ -174,7 +174,7 @@ namespace PhysicsDemolition
             CheckTextureSize(device.PresentationParameters.BackBufferWidth, device.PresentationParameters.BackBufferHeight, out newwidth, out newheight);
 
             // The last argument is the multisample quality level.
-            return new RenderTarget2D(device, newwidth, newheight, numberLevels, surface, multiSampleCount, 0);
+            return new RenderTarget2D(device, newwidth, newheight, numberLevels != 1, surface, DepthFormat.None, (int)multiSampleCount, RenderTargetUsage.PreserveContents);
         }
 
         /// <summary>
