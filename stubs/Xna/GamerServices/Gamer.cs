@@ -9,7 +9,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 {
     public abstract class Gamer
     {
-        static readonly SignedInGamerCollection s_signedInGamers = new SignedInGamerCollection();
+        static readonly SignedInGamerCollection _signedInGamers = new SignedInGamerCollection();
 
         internal Gamer()
         {
@@ -18,7 +18,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         /// <summary>The gamers signed in on this machine: none.</summary>
         public static SignedInGamerCollection SignedInGamers
         {
-            get { return s_signedInGamers; }
+            get { return _signedInGamers; }
         }
     }
 

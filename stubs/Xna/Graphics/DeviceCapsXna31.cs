@@ -119,7 +119,7 @@ namespace Microsoft.Xna.Framework.Graphics
             public ShaderProfile Value = ShaderProfile.PS_1_1;
         }
 
-        static readonly ConditionalWeakTable<GraphicsDeviceManager, ProfileBox> s_minimumPixelShaderProfiles =
+        static readonly ConditionalWeakTable<GraphicsDeviceManager, ProfileBox> _minimumPixelShaderProfiles =
             new ConditionalWeakTable<GraphicsDeviceManager, ProfileBox>();
 
         extension(GraphicsDeviceManager manager)
@@ -130,8 +130,8 @@ namespace Microsoft.Xna.Framework.Graphics
             /// </summary>
             public ShaderProfile MinimumPixelShaderProfile
             {
-                get { return s_minimumPixelShaderProfiles.GetOrCreateValue(manager).Value; }
-                set { s_minimumPixelShaderProfiles.GetOrCreateValue(manager).Value = value; }
+                get { return _minimumPixelShaderProfiles.GetOrCreateValue(manager).Value; }
+                set { _minimumPixelShaderProfiles.GetOrCreateValue(manager).Value = value; }
             }
         }
 

@@ -22,21 +22,21 @@ namespace Microsoft.Xna.Framework.Graphics
         /// the device.
         /// </summary>
         [ThreadStatic]
-        static Effect s_begunEffect;
+        static Effect _begunEffect;
 
         extension(Effect effect)
         {
             /// <summary>XNA 3.1 Effect.Begin: marks the effect as begun; the pass applies itself.</summary>
             public void Begin()
             {
-                s_begunEffect = effect;
+                _begunEffect = effect;
             }
 
             /// <summary>XNA 3.1 Effect.End.</summary>
             public void End()
             {
-                if (ReferenceEquals(s_begunEffect, effect))
-                    s_begunEffect = null;
+                if (ReferenceEquals(_begunEffect, effect))
+                    _begunEffect = null;
             }
         }
 
@@ -49,7 +49,7 @@ namespace Microsoft.Xna.Framework.Graphics
             /// </summary>
             public void Begin()
             {
-                Effect effect = s_begunEffect;
+                Effect effect = _begunEffect;
                 GraphicsDevice device = effect != null && !effect.IsDisposed ? effect.GraphicsDevice : null;
                 if (device == null)
                 {
