@@ -196,7 +196,7 @@ namespace PhysicsDemolition
 
         ///////////////////////////////////////////////
 
-        public override void Load(Texture2D texture, Vector2? useThisNonCenterOrigin)
+        public override void Load(Texture2D texture, Vector2? useThisNonCenterOrigin = null)
         {
             base.Load(texture, useThisNonCenterOrigin);
 

@@ -99,7 +99,7 @@ namespace PhysicsDemolition
             _geom.OnSeparation += OnSeparation;
         }
 
-        public override void Load(Texture2D texture, Vector2? useThisNonCenterOrigin)
+        public override void Load(Texture2D texture, Vector2? useThisNonCenterOrigin = null)
         {
             base.Load(texture, useThisNonCenterOrigin);
 

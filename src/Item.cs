@@ -1,0 +1,102 @@
+/*
+ * One named thing placed on a layer of a level: a rectangle, a texture or a path. Its position and
+ * custom properties come from the level XML; the typed GetCustomProperty overloads write their ref
+ * argument only when the property exists with exactly that type, so a caller can preset a default.
+ */
+using System.Xml.Serialization;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace PhysicsDemolition
+{
+    [XmlInclude(typeof(RectangleItem))]
+    [XmlInclude(typeof(TextureItem))]
+    [XmlInclude(typeof(PathItem))]
+    public class Item
+    {
+        [XmlAttribute()]
+        public string Name;
+
+        public Vector2 Position;
+
+        public SerializableDictionary CustomProperties;
+
+        public Item()
+        {
+            CustomProperties = new SerializableDictionary();
+        }
+
+        /// <summary>
+        /// Loads what the item needs to be drawn; only textures need anything.
+        /// </summary>
+        public virtual void load(ContentManager cm)
+        {
+        }
+
+        /// <summary>
+        /// Draws the item as part of its layer; rectangles and paths are drawn by the actors built
+        /// from them instead.
+        /// </summary>
+        public virtual void draw(SpriteBatch sb)
+        {
+        }
+
+        /// <summary>
+        /// Same rule as Level.BeginsWithComment, for item names.
+        /// </summary>
+        public static bool BeginsWithComment(Item item)
+        {
+            string str = item.Name;
+            if (str.Length > 7 && str.Substring(0, 7).ToLower() == "comment")
+            { return true; }
+            return false;
+        }
+
+        public bool GetCustomProperty(string propertyName, ref string str)
+        {
+            if (CustomProperties.ContainsKey(propertyName) && CustomProperties[propertyName].type == typeof(string))
+            {
+                str = (string)(CustomProperties[propertyName].value);
+                return true;
+            }
+            return false;
+        }
+        public bool GetCustomProperty(string propertyName, ref Color col)
+        {
+            if (CustomProperties.ContainsKey(propertyName) && CustomProperties[propertyName].type == typeof(Color))
+            {
+                col = (Color)(CustomProperties[propertyName].value);
+                return true;
+            }
+            return false;
+        }
+        public bool GetCustomProperty(string propertyName, ref float f)
+        {
+            if (CustomProperties.ContainsKey(propertyName) && CustomProperties[propertyName].type == typeof(float))
+            {
+                f = (float)(CustomProperties[propertyName].value);
+                return true;
+            }
+            return false;
+        }
+        public bool GetCustomProperty(string propertyName, ref bool b)
+        {
+            if (CustomProperties.ContainsKey(propertyName) && CustomProperties[propertyName].type == typeof(bool))
+            {
+                b = (bool)(CustomProperties[propertyName].value);
+                return true;
+            }
+            return false;
+        }
+        public bool GetCustomProperty(string propertyName, ref Vector2 vect)
+        {
+            if (CustomProperties.ContainsKey(propertyName) && CustomProperties[propertyName].type == typeof(Vector2))
+            {
+                vect = (Vector2)(CustomProperties[propertyName].value);
+                return true;
+            }
+            return false;
+        }
+    }
+}
