@@ -1,7 +1,7 @@
 /*
  * Shows the help and options menu. The constructor builds the entries and wires their Selected
- * events, but only Controls, Hints & Tips, Credits, the two volume entries and Back are placed in
- * MenuEntries. LoadContent picks up the level repository and fills in the labels. Each handler
+ * events, but only Controls, Hints & Tips, Credits, the two volume entries, Use Mouse and Back are
+ * placed in MenuEntries. LoadContent picks up the level repository and fills in the labels. Each handler
  * changes one setting and then calls SetMenuEntryText so the labels show the new value. Options
  * are saved through the repository whenever Dispose runs, which UnloadContent calls. Draw adds the
  * actors, bombs and effects, drawn through the menu camera, after the base menu.
@@ -98,12 +98,13 @@ namespace PhysicsDemolition
             _effectsVolumeMenuEntry.Selected += EffectsVolumeMenuEntrySelected;
             _musicVolumeMenuEntry.Selected += MusicVolumeMenuEntrySelected;
             // Entries appear in the order they were added: Controls, Hints & Tips, Credits,
-            // Effects Volume, Music Volume, Back.
+            // Effects Volume, Music Volume, Use Mouse, Back.
             MenuEntries.Add(_effectsVolumeMenuEntry);
             MenuEntries.Add(_musicVolumeMenuEntry);
 
             _useMouseMenuEntry = new MenuEntry("Use Mouse");
             _useMouseMenuEntry.Selected += UseMouseMenuEntrySelected;
+            MenuEntries.Add(_useMouseMenuEntry);
 
             _deleteSaveGameFileEntry = new MenuEntry("Delete Save Game");
             _deleteSaveGameFileEntry.Selected += DeleteSaveGameFileEntrySelected;
