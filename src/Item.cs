@@ -53,47 +53,15 @@ namespace PhysicsDemolition
             return false;
         }
 
-        public bool GetCustomProperty(string propertyName, ref string str)
+        /// <summary>
+        /// Same rule as Level.GetCustomProperty: writes the ref argument only when the key exists
+        /// and its stored type is exactly the requested one.
+        /// </summary>
+        public bool GetCustomProperty<T>(string propertyName, ref T value)
         {
-            if (CustomProperties.ContainsKey(propertyName) && CustomProperties[propertyName].type == typeof(string))
+            if (CustomProperties.ContainsKey(propertyName) && CustomProperties[propertyName].type == typeof(T))
             {
-                str = (string)(CustomProperties[propertyName].value);
-                return true;
-            }
-            return false;
-        }
-        public bool GetCustomProperty(string propertyName, ref Color col)
-        {
-            if (CustomProperties.ContainsKey(propertyName) && CustomProperties[propertyName].type == typeof(Color))
-            {
-                col = (Color)(CustomProperties[propertyName].value);
-                return true;
-            }
-            return false;
-        }
-        public bool GetCustomProperty(string propertyName, ref float f)
-        {
-            if (CustomProperties.ContainsKey(propertyName) && CustomProperties[propertyName].type == typeof(float))
-            {
-                f = (float)(CustomProperties[propertyName].value);
-                return true;
-            }
-            return false;
-        }
-        public bool GetCustomProperty(string propertyName, ref bool b)
-        {
-            if (CustomProperties.ContainsKey(propertyName) && CustomProperties[propertyName].type == typeof(bool))
-            {
-                b = (bool)(CustomProperties[propertyName].value);
-                return true;
-            }
-            return false;
-        }
-        public bool GetCustomProperty(string propertyName, ref Vector2 vect)
-        {
-            if (CustomProperties.ContainsKey(propertyName) && CustomProperties[propertyName].type == typeof(Vector2))
-            {
-                vect = (Vector2)(CustomProperties[propertyName].value);
+                value = (T)(CustomProperties[propertyName].value);
                 return true;
             }
             return false;
