@@ -1,7 +1,8 @@
 /*
  * Draws the credits as a translucent blue panel with three blocks of wheat-coloured text at
- * shrinking scales, then lets the base menu draw its single Back entry on top. Every alpha is
- * scaled by one minus TransitionPosition, so the panel and text fade together while the screen
+ * scales 0.7, 0.7 and 0.6 (at 0.7 the first line fits the panel), then lets the base menu draw
+ * its single Back entry on top. Every alpha is scaled by one minus TransitionPosition, so the
+ * panel and text fade together while the screen
  * transitions. LoadContent wires Back to OnCancel and adds it to MenuEntries before the base
  * loads. HandleInput clears ControllingPlayer on every call, before the base handles input.
  */
@@ -142,7 +143,7 @@ namespace PhysicsDemolition
                 backgroundRectangle,
                 backgroundColor);
 
-            float textScale = 0.8f;
+            float textScale = 0.7f;
             Color textColor = Color.Wheat;
             // Wheat starts fully opaque, so at TransitionPosition 0.5 the alpha is 255 × 0.5 =
             // 127.5, truncated to 127.
