@@ -38,6 +38,10 @@ namespace PhysicsDemolition
         /// rebuilt on every Draw.
         /// </summary>
         private RenderTarget2D _displacementBufferRenderTarget;
+        /// <summary>
+        /// The other target of the pair: each bubble pass reads one and draws into the other.
+        /// </summary>
+        private RenderTarget2D _displacementBackBufferRenderTarget;
         private Rectangle _fullScreenRectangle;
         /// <summary>
         /// Latest camera transform passed to Update, used to turn bubble world positions into
@@ -140,6 +144,7 @@ namespace PhysicsDemolition
             // Asks for one mip level in the Vector2 surface format; CreateRenderTarget may fall
             // back to another format.
             this._displacementBufferRenderTarget = PhysicsDemolition.WarpPostProcess.CreateRenderTarget(_graphicsDevice, 1, SurfaceFormat.Vector2);
+            this._displacementBackBufferRenderTarget = PhysicsDemolition.WarpPostProcess.CreateRenderTarget(_graphicsDevice, 1, SurfaceFormat.Vector2);
             // A fallback format means the displacement data can't be held as intended, so Update
             // and Draw are left switched off.
             if (this._displacementBufferRenderTarget.Format == SurfaceFormat.Vector2)
@@ -326,7 +331,7 @@ namespace PhysicsDemolition
             // The effect begins first, then the sprite batch, then the pass; they end in reverse
             // order.
             _warpEffect.Begin();
-            _spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
+            _spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None);
             effectPass.Begin();
 
             // Draw the texture we are going to warp
@@ -362,11 +367,16 @@ namespace PhysicsDemolition
 
                 // WARP BUFFER
 
+                // A target cannot be read while drawn into: swap the pair and draw into the one not read
+                RenderTarget2D readRenderTarget = _displacementBufferRenderTarget;
+                _displacementBufferRenderTarget = _displacementBackBufferRenderTarget;
+                _displacementBackBufferRenderTarget = readRenderTarget;
+
                 // set our render target for this instance
                 _graphicsDevice.SetRenderTarget(0, _displacementBufferRenderTarget);
 
                 // begin drawing to the render target
-                _spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
+                _spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None);
 
                 // set the effect
                 _warpEffect.CurrentTechnique = _warpEffect.Techniques["WarpBuffer"];
