@@ -1514,7 +1514,7 @@ namespace PhysicsDemolition
                     {
                         _screenManager.TrialModeExpiredPopupDisplay(playerIndex);
                     }
-                    else
+                    else if (nextLevel <= _screenManager.LevelRepository.LevelCount)
                     {
                         if (nextLevel == _screenManager.LevelRepository.LevelCount)
                         {
