@@ -56,6 +56,14 @@ namespace FarseerGames.FarseerPhysics.Dynamics.Joints
             if (Aether == null) { return; }
             float jointError = Aether.GetReactionForce(1f / dt).Length() * ReferenceStep * ReferenceStep * Units.PixelsPerMetre;
             if (jointError <= Breakpoint) { return; }
+            // A joint that breaks in a step did not hold in it: give back the impulse it applied, so a bomb
+            // that snaps a weld or chain still throws the bodies (Farseer's soft joints let them part).
+            Vector2 impulse = Aether.GetReactionForce(1f / dt) * dt;
+            float angularImpulse = Aether.GetReactionTorque(1f / dt) * dt;
+            Aether.BodyB.ApplyLinearImpulse(-impulse, Aether.WorldAnchorB);
+            Aether.BodyB.ApplyAngularImpulse(-angularImpulse);
+            Aether.BodyA.ApplyLinearImpulse(impulse, Aether.WorldAnchorB);
+            Aether.BodyA.ApplyAngularImpulse(angularImpulse);
             Simulator.Remove(this);
             Broke?.Invoke(this, EventArgs.Empty);
         }
