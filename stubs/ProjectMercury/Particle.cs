@@ -1,3 +1,4 @@
+// Replacement for the Mercury particle library (ProjectMercury): one particle.
 using Microsoft.Xna.Framework;
 
 namespace ProjectMercury

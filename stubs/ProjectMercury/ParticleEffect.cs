@@ -1,3 +1,4 @@
+// Replacement for the Mercury particle library (ProjectMercury): a particle effect.
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;

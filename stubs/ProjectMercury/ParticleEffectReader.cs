@@ -1,3 +1,4 @@
+// Replacement for the Mercury particle library (ProjectMercury): the content reader for particle effects.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,3 +1,4 @@
+// Replacement for the Mercury particle library (ProjectMercury): a range of release values.
 using System;
 using System.Globalization;
 

@@ -1,3 +1,4 @@
+// Replacement for the sprite-sheet runtime (SpriteSheetRuntime): a sheet of named images in one texture.
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;

@@ -1,11 +1,11 @@
+// Plain stand-in for XNA's Video and VideoPlayer (MonoGame's throw NotImplementedException on
+// DesktopGL). Declared in the game's own namespace, they win over the ones from
+// Microsoft.Xna.Framework.Media in the game's files: a video that holds only its frame size, and a
+// player that plays nothing and hands out a black frame of that size.
 using System;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 
-// MonoGame's Video and VideoPlayer throw NotImplementedException on DesktopGL. These stand-ins,
-// in the game's own namespace, win over the ones from Microsoft.Xna.Framework.Media in the game's
-// files: a video that holds only its frame size, and a player that plays nothing and hands out
-// a black frame of that size.
 namespace PhysicsDemolition
 {
     public sealed class Video : IDisposable

@@ -1,3 +1,4 @@
+// Replacement for the Mercury particle library (ProjectMercury): a circle emitter.
 using System;
 using Microsoft.Xna.Framework;
 

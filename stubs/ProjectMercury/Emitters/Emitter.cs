@@ -1,3 +1,4 @@
+// Replacement for the Mercury particle library (ProjectMercury): the point emitter that the others extend.
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;

@@ -1,3 +1,4 @@
+// Replacement for the Mercury particle library (ProjectMercury): a rectangle emitter.
 using Microsoft.Xna.Framework;
 
 namespace ProjectMercury.Emitters

@@ -1,3 +1,4 @@
+// Replacement for the Mercury particle library (ProjectMercury): the modifiers that age live particles.
 using System;
 using Microsoft.Xna.Framework;
 

@@ -1,3 +1,4 @@
+// Replacement for the Mercury particle library (ProjectMercury): the renderers, drawn with SpriteBatch.
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
