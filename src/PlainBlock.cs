@@ -45,6 +45,7 @@ namespace PhysicsDemolition
         private void CreatePlainBlock(string tagName, float x, float y, float width, float height, PhysicsSimulator physicsSimulator, GameScreen gameScreen, ScreenManager screenManager, 
             bool isMessage, string message, float scale, CollisionCategory collisionCategory, bool isStatic)
         {
+            _tagName = tagName;
             _supportsDrawing = true;
             _isFailureBlock = false;
             _isMessage = isMessage;

@@ -6,6 +6,7 @@ using System.Reflection;
 using FarseerGames.FarseerPhysics.Dynamics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Xunit;
@@ -319,7 +320,9 @@ namespace PhysicsDemolition.Tests
             _f.Reset(new BackgroundScreen(), new OtherGamesMenuScreen());
             OtherGamesMenuScreen screen = _f.WaitFor<OtherGamesMenuScreen>();
             _f.Step(560);
-            Assert.NotNull(GameFixture.Field<PlainBlock>(screen, "_plainBlockQuanoza"));
+            PlainBlock quanoza = GameFixture.Field<PlainBlock>(screen, "_plainBlockQuanoza");
+            Assert.NotNull(quanoza);
+            Assert.Same(quanoza, GameFixture.Field<ActorList>(screen, "_actors").GetActorWithBodyTag("quanoza"));
             _f.Press(Keys.Escape);
             _f.Step(40);
             Assert.DoesNotContain(screen, _f.Screens.GetScreens());
@@ -413,8 +416,22 @@ namespace PhysicsDemolition.Tests
             GameFixture.Field<Cursor>(screen, "_cursor").PositionWorld = block.Position;
             _f.Press(Keys.X);
             _f.Step(1);
-            Assert.True(_f.Screens.WarpPostProcess.IsActive);
-            Assert.Equal(1, GameFixture.Field<System.Collections.ICollection>(_f.Screens.WarpPostProcess, "_warpBubbles").Count);
+            WarpPostProcess warp = _f.Screens.WarpPostProcess;
+            Assert.True(warp.IsActive);
+            Assert.Equal(1, GameFixture.Field<System.Collections.ICollection>(warp, "_warpBubbles").Count);
+
+            // The bubble writes displacement into its buffer, and the screenshot is drawn moved by it.
+            _f.Step(20);
+            warp.Draw(_f.Time);
+            RenderTarget2D buffer = GameFixture.Field<RenderTarget2D>(warp, "_displacementBufferRenderTarget");
+            Vector2[] displacement = new Vector2[buffer.Width * buffer.Height];
+            buffer.GetData(displacement);
+            Assert.Contains(displacement, d => d != Vector2.Zero);
+            Color[] screenshot = new Color[_f.Screens.WarpFullScreenTexture.Width * _f.Screens.WarpFullScreenTexture.Height];
+            _f.Screens.WarpFullScreenTexture.GetData(screenshot);
+            Color[] shown = new Color[screenshot.Length];
+            _f.Screens.GraphicsDevice.GetBackBufferData(shown);
+            Assert.NotEqual(screenshot, shown);
             _f.Step(120);
             Assert.Equal(0, GameFixture.Field<System.Collections.ICollection>(_f.Screens.WarpPostProcess, "_warpBubbles").Count);
         }
