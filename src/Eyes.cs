@@ -116,7 +116,7 @@ namespace PhysicsDemolition
                         if (_blinkDurationTimer < 0f)
                         {
                             _isBlinking = false;
-                            _blinkDurationTimer = 0.15f + RandomHelper.NextFloat();
+                            _blinkDurationTimer = 0.15f * RandomHelper.NextFloat(0.5f, 1f);
                             _imageEyeDirectionString = GetImageEyeDirectionString(_eyeAngle);
                             _rectangleEye = _screenManager.GlobalSpriteSheet.SourceRectangle(_imageNameEye);
                         }

@@ -55,8 +55,8 @@ namespace PhysicsDemolition
         public static Level FromFile(string filename, ContentManager cm)
         {
             // The file is opened read-only and closed once the serializer has built the whole
-            // object graph.
-            FileStream fs = File.Open(filename, FileMode.Open, FileAccess.Read);
+            // object graph, or when it throws.
+            using FileStream fs = File.Open(filename, FileMode.Open, FileAccess.Read);
             XmlSerializer xs = new XmlSerializer(typeof(Level));
             Level level = (Level)xs.Deserialize(fs);
             fs.Close();

@@ -321,7 +321,7 @@ namespace PhysicsDemolition
 
         public bool GetLevelsPerfectlyCompleteFlag()
         {
-            for (int countme = 0; countme < LevelCount - 1; countme++)
+            for (int countme = 0; countme < LevelCount; countme++)
             {
                 int levelnumbertotest = countme + 1;
                 LevelCompletionStatus status = GetLevelStatus(levelnumbertotest);

@@ -264,8 +264,8 @@ namespace PhysicsDemolition
             _engine = new Engine(this.Game);
             _engine.Initialise();
 
-            // Initializes screens added before the manager was initialized. AddScreen has already
-            // called Initialize on them once.
+            // Initializes screens added before the manager was initialized; AddScreen leaves
+            // their Initialize to this loop.
             foreach (GameScreen screen in _screens)
                 screen.Initialize();
 
@@ -347,6 +347,8 @@ namespace PhysicsDemolition
             {
                 screen.UnloadContent();
             }
+
+            _warpFullScreenTexture.Dispose();
 
             // Each is checked for null because they are only set from outside and may never have
             // been assigned.
@@ -535,10 +537,14 @@ namespace PhysicsDemolition
         public void AddScreen(GameScreen screen, PlayerIndex? controllingPlayer)
         {
             // Sets the owner and controlling player before Initialize, so the screen can use
-            // ScreenManager while initializing.
+            // ScreenManager while initializing. Before the manager is initialized, its Initialize
+            // loop initializes the screen instead, so it is not initialized twice.
             screen.ControllingPlayer = controllingPlayer;
             screen.ScreenManager = this;
-            screen.Initialize();
+            if (isInitialized)
+            {
+                screen.Initialize();
+            }
             // Cleared so that a screen reused after exiting starts out live again.
             screen.IsExiting = false;
 

@@ -251,9 +251,11 @@ namespace PhysicsDemolition
             elapsed *= 1.2f;
 
             // copy the value out of each LinkedListNode, work on it and put it back in
-            for (LinkedListNode<WarpInstance> node = _warpBubbles.First; node != null; node = node.Next)
+            // The next node is taken first: a node removed from the list has no Next.
+            for (LinkedListNode<WarpInstance> node = _warpBubbles.First, next; node != null; node = next)
             {
-                
+                next = node.Next;
+
                 // WarpInstance is a struct, so this is a copy; the changes reach the list only
                 // through the write-back to node.Value at the end of the loop.
                 WarpInstance warpInstance = node.Value;
