@@ -348,10 +348,9 @@ namespace PhysicsDemolition
                 screen.UnloadContent();
             }
 
-            _warpFullScreenTexture.Dispose();
-
-            // Each is checked for null because they are only set from outside and may never have
-            // been assigned.
+            // Each is checked for null because it may never have been assigned: the warp texture
+            // is made in LoadContent, the other two are only set from outside.
+            if (_warpFullScreenTexture != null) _warpFullScreenTexture.Dispose();
             if (_fullScreenResolveTexture != null) _fullScreenResolveTexture.Dispose();
             if (_offscreenRenderTarget != null) _offscreenRenderTarget.Dispose();
         }
