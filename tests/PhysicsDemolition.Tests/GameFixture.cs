@@ -99,6 +99,13 @@ namespace PhysicsDemolition.Tests
             Step(2);
         }
 
+        // Replaces every screen with the site and waits until it is the screen that gets the input.
+        public GameplayScreen Play(int site)
+        {
+            Reset(new GameplayScreen(site));
+            return WaitFor<GameplayScreen>();
+        }
+
         // Presses the keys for one frame, as newly down, on the screen that gets the input.
         public void Press(params Keys[] keys)
         {

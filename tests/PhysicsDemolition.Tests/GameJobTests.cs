@@ -24,12 +24,6 @@ namespace PhysicsDemolition.Tests
             _f = f;
         }
 
-        GameplayScreen Play(int site)
-        {
-            _f.Reset(new GameplayScreen(site));
-            return _f.WaitFor<GameplayScreen>();
-        }
-
         // Moves every gameplay body under the threshold and holds it still there.
         static void ClearSite(GameplayScreen screen)
         {
@@ -74,7 +68,7 @@ namespace PhysicsDemolition.Tests
             GameFixture.SetStatic(typeof(Game1), "_levelFilename", site);
             try
             {
-                GameplayScreen screen = Play(5);
+                GameplayScreen screen = _f.Play(5);
                 Assert.Equal("Tower", screen.CurrentLevelTitle);
             }
             finally
@@ -128,7 +122,7 @@ namespace PhysicsDemolition.Tests
         [Fact]
         public void PlayingMovesTheCursorAndUsesBombRopeAndDisintegrator()
         {
-            GameplayScreen screen = Play(11);
+            GameplayScreen screen = _f.Play(11);
             Vector2 start = screen.CursorPositionWorldCoords;
             _f.Input(new[] { Keys.Right }, new[] { Keys.Right });
             Assert.True(screen.CursorPositionWorldCoords.X > start.X);
@@ -162,7 +156,7 @@ namespace PhysicsDemolition.Tests
         [Fact]
         public void GerbilTouchingAPickupGainsItsWeaponAndTouchingFloraDetonatesIt()
         {
-            GameplayScreen screen = Play(10);
+            GameplayScreen screen = _f.Play(10);
             ActorList actors = GameFixture.Field<ActorList>(screen, "_actors");
             Pickup pickup = actors.OfType<Pickup>().First();
             int weapons = WeaponsLeft(screen);
@@ -173,7 +167,7 @@ namespace PhysicsDemolition.Tests
             Assert.False(pickup.IsActive);
             Assert.Equal(weapons + 1, WeaponsLeft(screen));
 
-            screen = Play(22);
+            screen = _f.Play(22);
             actors = GameFixture.Field<ActorList>(screen, "_actors");
             Flora flora = actors.OfType<Flora>().First();
             Assert.True(flora.IsActive);
@@ -186,7 +180,7 @@ namespace PhysicsDemolition.Tests
         [Fact]
         public void ExplodingBombThrowsANearbyBlock()
         {
-            GameplayScreen screen = Play(1);
+            GameplayScreen screen = _f.Play(1);
             Block block = GameFixture.Field<ActorList>(screen, "_actors").OfType<Block>().First(b => b.Body != null && !b.Body.IsStatic);
             _f.Step(60);
             Vector2 before = block.Position;
@@ -200,7 +194,7 @@ namespace PhysicsDemolition.Tests
         [Fact]
         public void PassedSiteSavesOnYAndPlaysTheNextUnlockedSite()
         {
-            GameplayScreen screen = Play(6);
+            GameplayScreen screen = _f.Play(6);
             ClearSite(screen);
             _f.Step(90);
             Assert.Equal(LevelStatus.Passed, screen.LevelStatus);
@@ -215,7 +209,7 @@ namespace PhysicsDemolition.Tests
         [Fact]
         public void SiteWithNoWeaponsLeftFailsAndYRetriesIt()
         {
-            GameplayScreen screen = Play(2);
+            GameplayScreen screen = _f.Play(2);
             GameFixture.SetField(screen, "_bombsLeft_Backer", 0);
             _f.Step(400);
             Assert.Equal(LevelStatus.Failed, screen.LevelStatus);
@@ -249,7 +243,7 @@ namespace PhysicsDemolition.Tests
         [Fact]
         public void PauseMenuResumesRestartsSkipsAndQuitsAfterConfirmation()
         {
-            GameplayScreen screen = Play(2);
+            GameplayScreen screen = _f.Play(2);
             _f.Press(Keys.Escape);
             PauseMenuScreen pause = _f.WaitFor<PauseMenuScreen>();
             Assert.True(_f.Screens.IsGamePaused);
@@ -331,7 +325,7 @@ namespace PhysicsDemolition.Tests
         [Fact]
         public void TrialShowsExpiredBoxPastSiteTenWhoseBuyChoiceAsksToSignIn()
         {
-            GameplayScreen screen = Play(10);
+            GameplayScreen screen = _f.Play(10);
             ClearSite(screen);
             _f.Step(90);
             _f.Press(Keys.Y);
@@ -348,7 +342,7 @@ namespace PhysicsDemolition.Tests
             GameFixture.SetStatic(typeof(Microsoft.Xna.Framework.GamerServices.Guide), "_isTrialMode", false);
             try
             {
-                GameplayScreen screen = Play(10);
+                GameplayScreen screen = _f.Play(10);
                 ClearSite(screen);
                 _f.Step(90);
                 _f.Press(Keys.Y);
@@ -366,7 +360,7 @@ namespace PhysicsDemolition.Tests
             GameFixture.SetStatic(typeof(Microsoft.Xna.Framework.GamerServices.Guide), "_isTrialMode", false);
             try
             {
-                GameplayScreen screen = Play(25);
+                GameplayScreen screen = _f.Play(25);
                 _f.Step(1);
                 Assert.Contains(GameFixture.Field<ActorList>(screen, "_actors").OfType<Block>(), b => GameFixture.Field<string>(b, "_tagName") == "Letter0C");
 
@@ -392,7 +386,7 @@ namespace PhysicsDemolition.Tests
         [Fact]
         public void SoundsMusicParticlesFlashAndWarpRunThroughTheGameManagers()
         {
-            GameplayScreen screen = Play(11);
+            GameplayScreen screen = _f.Play(11);
             AudioManager audio = _f.Screens.AudioManager;
             // Every sound the game plays (Silence is listed but never played or loaded).
             foreach (SoundItemID sound in Enum.GetValues(typeof(SoundItemID)))
@@ -433,7 +427,7 @@ namespace PhysicsDemolition.Tests
             _f.Screens.GraphicsDevice.GetBackBufferData(shown);
             Assert.NotEqual(screenshot, shown);
             _f.Step(120);
-            Assert.Equal(0, GameFixture.Field<System.Collections.ICollection>(_f.Screens.WarpPostProcess, "_warpBubbles").Count);
+            Assert.Equal(0, GameFixture.Field<System.Collections.ICollection>(warp, "_warpBubbles").Count);
         }
     }
 }

@@ -17,12 +17,6 @@ namespace PhysicsDemolition.Tests
             _f = f;
         }
 
-        GameplayScreen Play(int site)
-        {
-            _f.Reset(new GameplayScreen(site));
-            return _f.WaitFor<GameplayScreen>();
-        }
-
         // Just under the threshold line, where the actor is still in play.
         static void MoveBelowThreshold(GameplayScreen screen, Block block)
         {
@@ -35,7 +29,7 @@ namespace PhysicsDemolition.Tests
             // Weapon usage in milliseconds from the first to the last weapon: under 1300 is fast.
             foreach (var (last, wipeout) in new[] { (2000f, true), (3000f, false) })
             {
-                GameplayScreen screen = Play(3);
+                GameplayScreen screen = _f.Play(3);
                 GameFixture.SetField(screen, "_weaponUsageTime_First", 1000f);
                 GameFixture.SetField(screen, "_weaponUsageTime_Last", last);
                 screen.PhysicsSimulator.Enabled = false;
@@ -50,7 +44,7 @@ namespace PhysicsDemolition.Tests
         [Fact]
         public void GerbilHittingAFailureBlockFailsTheSite()
         {
-            GameplayScreen screen = Play(5);
+            GameplayScreen screen = _f.Play(5);
             List<Block> blocks = GameFixture.Field<ActorList>(screen, "_actors").OfType<Block>().ToList();
             Block failure = blocks.First(b => GameFixture.Field<bool>(b, "_isFailureBlock"));
             screen.PhysicsSimulator.Enabled = true;
@@ -62,7 +56,7 @@ namespace PhysicsDemolition.Tests
         [Fact]
         public void GerbilScoresOnceBelowThresholdTimesTheComboUnlessItFellInItsFirstTwoSeconds()
         {
-            GameplayScreen screen = Play(3);
+            GameplayScreen screen = _f.Play(3);
             screen.PhysicsSimulator.Enabled = false;
             LevelRepository repository = _f.Screens.LevelRepository;
             List<Block> gerbils = GameFixture.Field<ActorList>(screen, "_actors").OfType<Block>()
@@ -127,7 +121,7 @@ namespace PhysicsDemolition.Tests
             _f.Select(_f.WaitFor<LevelsMenuScreen>(), "11");
             Assert.Contains("Trial", GameFixture.Field<string>(_f.Top, "message"));
 
-            Play(10);
+            _f.Play(10);
             _f.Press(Keys.Escape);
             _f.Select(_f.WaitFor<PauseMenuScreen>(), "Skip to Next Site");
             Assert.Contains("Trial", GameFixture.Field<string>(_f.Top, "message"));
