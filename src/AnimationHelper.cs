@@ -16,16 +16,16 @@ namespace PhysicsDemolition
         {
 
 
-            float deltaTime = totalTime - timeRemaining;
+            float elapsedTime = totalTime - timeRemaining;
 
             // Elapsed time is split into sevenths of totalTime. For example, totalTime 0.7 and
             // timeRemaining 0.4 give 0.3 elapsed and frame 3, so scale 1.1. Once timeRemaining
             // reaches zero the frame is 7 and scale is back to 1.
             float timePerFrame = totalTime /7;
 
-        int frameInd1 =(int)( deltaTime / timePerFrame);
+        int frameIndex =(int)( elapsedTime / timePerFrame);
 
-        if (frameInd1 <= 1)
+        if (frameIndex <= 1)
         {
 
             // Alpha is scaled from the value passed in, so the fade compounds unless callers pass
@@ -35,20 +35,20 @@ namespace PhysicsDemolition
             return;
         }
 
-        else if (frameInd1 == 2)
+        else if (frameIndex == 2)
         {
             drawAlpha = (byte)(drawAlpha*.8f);
             scale = new Vector2(.6f, .6f);
             return;
         }
 
-        else if (frameInd1 == 3 || frameInd1 == 4)
+        else if (frameIndex == 3 || frameIndex == 4)
         {
             scale = new Vector2(1.1f, 1.1f);
             return;
         }
 
-        else if (frameInd1 == 5 || frameInd1 == 6)
+        else if (frameIndex == 5 || frameIndex == 6)
         {
             scale = new Vector2(.9f, .9f);
             return;

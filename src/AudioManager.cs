@@ -454,8 +454,7 @@ namespace PhysicsDemolition
 
             if (currentMediaState == MediaState.Stopped && _previousMediaState == MediaState.Playing)
             {
-                var song = _songs[_nextSong];
-                MediaPlayer.Play(song);
+                MediaPlayer.Play(_songs[_nextSong]);
                 _nextSong++;
                 if (_nextSong > _songs.Count - 1)
                 {

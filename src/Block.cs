@@ -97,24 +97,24 @@ namespace PhysicsDemolition
 
             _isFailureBlock = isFailureBlock;
 
-            float restitution;
+            float mass;
             float friction;
-            float density;
+            float restitution;
 
             switch (blockMaterial)
             {
-                case Material.Rubber: restitution = 0.2f; friction = 1.0f; density = 0.4f; break;
-                case Material.Wood: restitution = 0.8f; friction = 1.0f; density = 0.1f; break;
-                case Material.Brick: restitution = 0.9f; friction = 1.0f; density = 0.00f; break;
-                case Material.Stone: restitution = 1.0f; friction = 1.0f; density = 0.00f; break;
-                case Material.Steel: restitution = 1.1f; friction = 1.0f; density = 0.00f; break;
-                case Material.Lead: restitution = 2.8f; friction = 1.0f; density = 0.00f; break;
+                case Material.Rubber: mass = 0.2f; friction = 1.0f; restitution = 0.4f; break;
+                case Material.Wood: mass = 0.8f; friction = 1.0f; restitution = 0.1f; break;
+                case Material.Brick: mass = 0.9f; friction = 1.0f; restitution = 0.00f; break;
+                case Material.Stone: mass = 1.0f; friction = 1.0f; restitution = 0.00f; break;
+                case Material.Steel: mass = 1.1f; friction = 1.0f; restitution = 0.00f; break;
+                case Material.Lead: mass = 2.8f; friction = 1.0f; restitution = 0.00f; break;
                 default: throw new Exception("Material not known");
             }
 
             if (massOverride > 0)
             {
-                restitution = massOverride;
+                mass = massOverride;
             }
 
             _blockWidth = blockWidth;
@@ -125,15 +125,15 @@ namespace PhysicsDemolition
 
             if (blockStyle == BlockStyle.Rectangle)
             {
-                _body = BodyFactory.Instance.CreateRectangleBody(_physicsSimulator, blockWidth, blockHeight, restitution);
+                _body = BodyFactory.Instance.CreateRectangleBody(_physicsSimulator, blockWidth, blockHeight, mass);
             }
             else if (blockStyle == BlockStyle.Pyramid)
             {
-                _body = BodyFactory.Instance.CreatePolygonBody(_physicsSimulator, Vertices.CreateSimplePyramid(blockWidth, blockHeight), restitution);
+                _body = BodyFactory.Instance.CreatePolygonBody(_physicsSimulator, Vertices.CreateSimplePyramid(blockWidth, blockHeight), mass);
             }
             else if (blockStyle == BlockStyle.Circle)
             {
-                _body = BodyFactory.Instance.CreateCircleBody(_physicsSimulator, blockWidth / 2f, restitution);
+                _body = BodyFactory.Instance.CreateCircleBody(_physicsSimulator, blockWidth / 2f, mass);
             }
             else
             {
@@ -173,7 +173,7 @@ namespace PhysicsDemolition
             }
 
             _geom.FrictionCoefficient = friction;
-            _geom.RestitutionCoefficient = density;
+            _geom.RestitutionCoefficient = restitution;
             _geom.Tag = _tagName;
 
             _blockPersonality = blockPersonality;
@@ -396,13 +396,13 @@ namespace PhysicsDemolition
 
         private string GetImageConfigStringPlank(float width, float height)
         {
-            int area = (int)(width / height);   // no smallest edge, just ratio
+            int aspectRatio = (int)(width / height);   // no smallest edge, just ratio
 
-            if (area >= 16)
+            if (aspectRatio >= 16)
             {
                 return "BarLong";
             }
-            else if (area >= 8)
+            else if (aspectRatio >= 8)
             {
                 return "BarShort";
             }
@@ -422,7 +422,7 @@ namespace PhysicsDemolition
             }
 
             int multi = 0;
-            string gerbilPersonality;
+            string imageConfigString;
 
             switch (blockStyle)
             {
@@ -432,20 +432,20 @@ namespace PhysicsDemolition
                     {
                         if (multi > 3) multi = 3;
                         if (multi <= 0) multi = 1;
-                        gerbilPersonality = "1x" + multi.ToString();
+                        imageConfigString = "1x" + multi.ToString();
                     }
                     else
                     {
                         multi = (int)(width / height);
                         if (multi > 3) multi = 3;
                         if (multi <= 0) multi = 1;
-                        gerbilPersonality = multi.ToString() + "x1";
+                        imageConfigString = multi.ToString() + "x1";
                     }
                     break;
-                case BlockStyle.Circle: gerbilPersonality = "Circle"; break;
-                case BlockStyle.Pyramid: gerbilPersonality = "Pyramid"; break;
-                case BlockStyle.Path: gerbilPersonality = "Path"; break;
-                default: gerbilPersonality = "1x1"; break;
+                case BlockStyle.Circle: imageConfigString = "Circle"; break;
+                case BlockStyle.Pyramid: imageConfigString = "Pyramid"; break;
+                case BlockStyle.Path: imageConfigString = "Path"; break;
+                default: imageConfigString = "1x1"; break;
             }
 
             if (multi > 1)
@@ -453,7 +453,7 @@ namespace PhysicsDemolition
                 score = score + ((multi - 1) * 10);         // 0 --> 0, 1 --> 0, 2 --> 10, 3 --> 20
             }
 
-            return gerbilPersonality;
+            return imageConfigString;
         }
 
         ///////////////////////////////////////////////
@@ -574,13 +574,13 @@ namespace PhysicsDemolition
                         _screenManager.LevelRepository.SetScoreDelta(_score);
                         _screenManager.LevelRepository.SetComboCounterDelta(1);
 
-                        Vector2 vector2 = Position;
-                        vector2.X -= 25;
-                        _screenManager.EffectsManager.CreateEffect_Score(vector2, _score);
+                        Vector2 effectPosition = Position;
+                        effectPosition.X -= 25;
+                        _screenManager.EffectsManager.CreateEffect_Score(effectPosition, _score);
 
-                        vector2 = Position;
-                        vector2.X += 25;
-                        _screenManager.EffectsManager.CreateEffect_Combo(vector2, _screenManager.LevelRepository.ComboCounterString);
+                        effectPosition = Position;
+                        effectPosition.X += 25;
+                        _screenManager.EffectsManager.CreateEffect_Combo(effectPosition, _screenManager.LevelRepository.ComboCounterString);
 
                         _screenManager.AudioManager.PlaySound(SoundItemID.BlockScoreEffect, 1.0f, 0.0f, PositionPanForAudio);
 
@@ -595,11 +595,11 @@ namespace PhysicsDemolition
 
                         if (_screenManager.LevelRepository.ComboCounter >= 8)
                         {
-                            vector2 = Position;
-                            _screenManager.EffectsManager.CreateParticleEffect(ParticleEffectType.ScoreSparks_02, vector2);
+                            effectPosition = Position;
+                            _screenManager.EffectsManager.CreateParticleEffect(ParticleEffectType.ScoreSparks_02, effectPosition);
 
-                            vector2.Y -= 30;
-                            _screenManager.EffectsManager.CreateEffect_Combo(vector2, "Combo-tastic!");
+                            effectPosition.Y -= 30;
+                            _screenManager.EffectsManager.CreateEffect_Combo(effectPosition, "Combo-tastic!");
 
                             _screenManager.AudioManager.PlaySound(SoundItemID.BlockScoreHighCombo, 1.0f, 0.0f, PositionPanForAudio);
                         }

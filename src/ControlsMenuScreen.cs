@@ -94,13 +94,13 @@ namespace PhysicsDemolition
 
 
  
-            SpriteBatch _spriteBatch = ScreenManager.SpriteBatch;
+            SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
             SpriteFont font = ScreenManager.SpriteFonts.MenuSpriteFont;
             base.Draw(gameTime);
 
             // The default Begin takes no camera matrix, so the picture is placed in screen pixels
             // at (150, 280).
-            _spriteBatch.Begin();
+            spriteBatch.Begin();
 
             // Fade the text alpha during transitions.
 
@@ -109,10 +109,10 @@ namespace PhysicsDemolition
 
             // Draw the controls picture.
 
-            _spriteBatch.Draw(_controlsTexture, new Vector2(150, 280), color);
+            spriteBatch.Draw(_controlsTexture, new Vector2(150, 280), color);
             
 
-            _spriteBatch.End();
+            spriteBatch.End();
         }
 
 

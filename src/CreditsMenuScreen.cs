@@ -103,7 +103,7 @@ namespace PhysicsDemolition
             SpriteBatch spriteBatch = this.ScreenManager.SpriteBatch;
             SpriteFont font = this.ScreenManager.SpriteFonts.MenuSpriteFont;
 
-            string creditTextLine1_1 = "Development: Bramblewood Games" +
+            string creditTextLine1 = "Development: Bramblewood Games" +
                 "  Art: Tom Harlow (artist.example)";
             // The leading newline drops this block one row below the first, because both start
             // near the same y (250 and 255). Its other newlines break it into further rows.
@@ -150,7 +150,7 @@ namespace PhysicsDemolition
             textColor.A = (byte)((float)(1.0 - TransitionPosition) * textColor.A);
             spriteBatch.DrawString(
                 font,
-                creditTextLine1_1,
+                creditTextLine1,
                 new Vector2(120, 250),
                 textColor,
                 0,

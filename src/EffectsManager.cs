@@ -50,7 +50,7 @@ namespace PhysicsDemolition
         private SpriteBatchRenderer EmitterSpriteBatchRenderer { get; set; }
         private ParticleEffect SmokePuffEffect { get; set; }
 
-        private List<ParticleEffect> _particleEffectsServices;
+        private List<ParticleEffect> _particleEffects;
 
         // Particle list                
         List<ParticleData> _particleListForExplosions;
@@ -105,21 +105,21 @@ namespace PhysicsDemolition
             _spriteBatch = new SpriteBatch(GraphicsDevice);
 
             // Load Various Particle Particle Effects
-            _particleEffectsServices = new List<ParticleEffect>();
+            _particleEffects = new List<ParticleEffect>();
             for (int i = 0; i < (int)ParticleEffectType.Maximum; i++)
             {
-                string s = "Emitters\\" + (ParticleEffectType)i;
+                string assetName = "Emitters\\" + (ParticleEffectType)i;
 
-                ParticleEffect pEffect = _contentManager.Load<ParticleEffect>(s);
+                ParticleEffect pEffect = _contentManager.Load<ParticleEffect>(assetName);
                 pEffect.Initialise();
 
-                _particleEffectsServices.Add(pEffect);
+                _particleEffects.Add(pEffect);
             }
 
             // Load Particle Effects and Renderers
             EmitterPointSpriteRenderer.LoadContent(_contentManager);
             EmitterSpriteBatchRenderer.LoadContent(_contentManager);
-            foreach (var effect in _particleEffectsServices)
+            foreach (var effect in _particleEffects)
             {
                 effect.LoadContent(_contentManager);
                 effect.Initialise();
@@ -155,7 +155,7 @@ namespace PhysicsDemolition
 
             var elapsedTime = (float)gameTime.ElapsedGameTime.TotalSeconds;
 
-            foreach (var e in _particleEffectsServices)
+            foreach (var e in _particleEffects)
                 e.Update(elapsedTime);
 
             // If any text is active, update them
@@ -176,10 +176,10 @@ namespace PhysicsDemolition
         public override void Draw(GameTime gameTime)
         {
             #region Mercury Stuff
-            var cameraMatrix1 = _camera.CameraMatrix;
+            var cameraMatrix = _camera.CameraMatrix;
 
-            foreach (var e in _particleEffectsServices)
-                EmitterPointSpriteRenderer.RenderEffect(e, ref cameraMatrix1);
+            foreach (var e in _particleEffects)
+                EmitterPointSpriteRenderer.RenderEffect(e, ref cameraMatrix);
 
             #endregion
 
@@ -199,7 +199,7 @@ namespace PhysicsDemolition
         #region Misc Methods
         public void DeleteAllEffects()
         {
-            foreach (var e in _particleEffectsServices)
+            foreach (var e in _particleEffects)
                 e.Terminate();
 
             _particleListForExplosions.Clear();
@@ -210,26 +210,24 @@ namespace PhysicsDemolition
         {
             if (highlightHandle < _highlightList.Count && highlightHandle >= 0)
             {
-                var temp = _highlightList[highlightHandle];
-                temp.deletionIsRequested = true;
-                _highlightList[highlightHandle] = temp;
+                var highlight = _highlightList[highlightHandle];
+                highlight.deletionIsRequested = true;
+                _highlightList[highlightHandle] = highlight;
             }
         }
 
         public int CreateEffect_Highlight(Rectangle rect, string desc, Vector2 descLoc)
         {
-            int handle = AddHighlight(rect, 3.5f, 200f, 0.3f, Color.Red, desc, descLoc);
-
-            return handle;
+            return AddHighlight(rect, 3.5f, 200f, 0.3f, Color.Red, desc, descLoc);
         }
 
         public void CreateEffect_Generic(Vector2 origin, string text, Color color)
         {
             var direction = -Vector2.UnitY;
 
-            var temp = _spriteFont.MeasureString(text);
-            origin.X = origin.X - (temp.X / 2);
-            origin.Y = origin.Y - (temp.Y / 2);
+            var textSize = _spriteFont.MeasureString(text);
+            origin.X = origin.X - (textSize.X / 2);
+            origin.Y = origin.Y - (textSize.Y / 2);
 
             AddText(  origin,
                     direction,
@@ -247,9 +245,9 @@ namespace PhysicsDemolition
         {
             var direction = -Vector2.UnitY;
 
-            var temp = _spriteFont.MeasureString(text);
-            origin.X = origin.X - (temp.X / 2);
-            origin.Y = origin.Y - (temp.Y / 2);
+            var textSize = _spriteFont.MeasureString(text);
+            origin.X = origin.X - (textSize.X / 2);
+            origin.Y = origin.Y - (textSize.Y / 2);
 
             AddText(origin,
                     direction,
@@ -266,9 +264,9 @@ namespace PhysicsDemolition
         {
             var direction = Vector2.Zero;
             
-            var temp = _spriteFont.MeasureString(text);
-            origin.X = origin.X - (temp.X / 2);
-            origin.Y = origin.Y - (temp.Y / 2);
+            var textSize = _spriteFont.MeasureString(text);
+            origin.X = origin.X - (textSize.X / 2);
+            origin.Y = origin.Y - (textSize.Y / 2);
 
             AddText(origin,
                     direction,
@@ -334,8 +332,7 @@ namespace PhysicsDemolition
         /// <param name="origin"></param>
         public void CreateParticleEffect(ParticleEffectType particleEffectType, Vector2 origin)
         {
-            var particles = _particleEffectsServices[(int)particleEffectType];
-            _particleEffectsServices[(int)particleEffectType].Trigger(origin);
+            _particleEffects[(int)particleEffectType].Trigger(origin);
         }
         #endregion
 
@@ -403,11 +400,11 @@ namespace PhysicsDemolition
             {
                 if (_highlightList[i].isActive == true)
                 {
-                    var temp = new Vector2(3f, 3f);
+                    var shadowOffset = new Vector2(3f, 3f);
 
                     // Draw Shadow
                     _spriteBatch.Draw(_highlightLineTexture,
-                                        _highlightList[i].lineTopOrigin + temp,
+                                        _highlightList[i].lineTopOrigin + shadowOffset,
                                         null,
                                         _highlightList[i].shadowColor,
                                         0f,
@@ -418,7 +415,7 @@ namespace PhysicsDemolition
                                      );
 
                     _spriteBatch.Draw(_highlightLineTexture,
-                                        _highlightList[i].lineBottomOrigin + temp,
+                                        _highlightList[i].lineBottomOrigin + shadowOffset,
                                         null,
                                         _highlightList[i].shadowColor,
                                         0f,
@@ -429,7 +426,7 @@ namespace PhysicsDemolition
                                      );
 
                     _spriteBatch.Draw(_highlightLineTexture,
-                                        _highlightList[i].lineLeftOrigin + temp,
+                                        _highlightList[i].lineLeftOrigin + shadowOffset,
                                         null,
                                         _highlightList[i].shadowColor,
                                         MathHelper.ToRadians(90),
@@ -440,7 +437,7 @@ namespace PhysicsDemolition
                                      );
 
                     _spriteBatch.Draw(_highlightLineTexture,
-                                        _highlightList[i].lineRightOrigin + temp,
+                                        _highlightList[i].lineRightOrigin + shadowOffset,
                                         null,
                                         _highlightList[i].shadowColor,
                                         MathHelper.ToRadians(90),
@@ -538,19 +535,19 @@ namespace PhysicsDemolition
             ParticleData p = new ParticleData();
 
             p.isActive = true;
-            p.orginalPosition = explosionPos;
-            p.currentPosition = p.orginalPosition;
+            p.originalPosition = explosionPos;
+            p.currentPosition = p.originalPosition;
             p.currentAge = 0;
             p.maxAge = maxAge;
             p.scaling = 1f;
             p.modColor = col;
 
-            float speed = ((float)RandomHelper.NextFloat() * explosionSize);
+            float speed = (RandomHelper.NextFloat() * explosionSize);
             Vector2 direction = new Vector2(speed, 0);
             float angle = MathHelper.ToRadians(RandomHelper.NextInt(360));
             direction = Vector2.Transform(direction, Matrix.CreateRotationZ(angle));
             p.direction = direction * 1.1f;
-            p.accelaration = -(p.direction) * .05f; // Just a constant - experiment
+            p.acceleration = -(p.direction) * .05f; // Just a constant - experiment
 
             bool found = false;
             for (int i = 0; i < _particleListForExplosions.Count; i++)
@@ -574,8 +571,8 @@ namespace PhysicsDemolition
             TextData t = new TextData();
 
             t.isActive = true;
-            t.orginalPosition = startPos;
-            t.currentPosition = t.orginalPosition;
+            t.originalPosition = startPos;
+            t.currentPosition = t.originalPosition;
             t.direction = direction;
             t.speed = speed;
             t.text = text;
@@ -774,7 +771,7 @@ namespace PhysicsDemolition
 
                     // Update Position
                     var timeRatio = (ex.currentAge / ex.maxAge);
-                    ex.currentPosition = (0.5f * ex.accelaration * timeRatio * timeRatio) + (ex.direction * timeRatio) + ex.orginalPosition;
+                    ex.currentPosition = (0.5f * ex.acceleration * timeRatio * timeRatio) + (ex.direction * timeRatio) + ex.originalPosition;
 
                     // Update Alpha
                     float ageAlpha = 1 - timeRatio;
@@ -782,8 +779,7 @@ namespace PhysicsDemolition
 
                     // Update Scale
                     // First Get the distance from origin (distance becomes smalled as it gets older)
-                    var tempVec = (ex.currentPosition - ex.orginalPosition);
-                    float distance = tempVec.Length();
+                    float distance = (ex.currentPosition - ex.originalPosition).Length();
                     ex.scaling = (50 + distance) / (50 + 150);
                 }
                 _particleListForExplosions[i] = ex;
@@ -802,7 +798,7 @@ namespace PhysicsDemolition
             public float currentAge;
             public float maxAge;
             public Vector2 currentPosition;
-            public Vector2 orginalPosition;
+            public Vector2 originalPosition;
 
             public Vector2 direction;
             public float speed;
@@ -849,9 +845,9 @@ namespace PhysicsDemolition
             public float currentAge;
             public float maxAge;
             public Vector2 currentPosition;
-            public Vector2 orginalPosition;
+            public Vector2 originalPosition;
 
-            public Vector2 accelaration;
+            public Vector2 acceleration;
             public Vector2 direction;
 
             public float scaling;

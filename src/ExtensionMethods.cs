@@ -124,15 +124,14 @@ namespace PhysicsDemolition
         public static T GetRandomEntry<T>(this List<T> someListOfTypeT)
         {
             // count how many in the list
-            int maxNoInList = someListOfTypeT.Count;
+            int count = someListOfTypeT.Count;
 
             // if there are some, select a random one
-            if (maxNoInList > 0)
+            if (count > 0)
             {
                 // Next's upper bound is exclusive, so every index from 0 to Count − 1 can be
                 // chosen.
-                int selected = random.Next(0, maxNoInList);
-                return someListOfTypeT[selected];
+                return someListOfTypeT[random.Next(0, count)];
             }
 
             // if not, return the null value
@@ -143,12 +142,12 @@ namespace PhysicsDemolition
         public static int GetRandomIndex<T>(this List<T> someListOfTypeT)
         {
             // count how many in the list
-            int maxNoInList = someListOfTypeT.Count;
+            int count = someListOfTypeT.Count;
 
             // if there are some, select a random one
-            if (maxNoInList > 0)
+            if (count > 0)
             {
-                return random.Next(0, maxNoInList);
+                return random.Next(0, count);
             }
 
             // if not, return the first value

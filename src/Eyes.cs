@@ -157,24 +157,24 @@ namespace PhysicsDemolition
 
         private void DebugDisplay(SpriteBatch spriteBatch, string debugName, string debugStr, Vector2 debugTextPos)
         {
-            string DebugString = debugName + ": " + debugStr;
-            spriteBatch.DrawString(_screenManager.SpriteFonts.DetailsFont, DebugString, debugTextPos, Color.Black, 0f, _block.Origin, 1.0f, SpriteEffects.None, 0f);
+            string debugString = debugName + ": " + debugStr;
+            spriteBatch.DrawString(_screenManager.SpriteFonts.DetailsFont, debugString, debugTextPos, Color.Black, 0f, _block.Origin, 1.0f, SpriteEffects.None, 0f);
         }
 
-        private string GetImageEyeDirectionString(float _eyeAngle)
+        private string GetImageEyeDirectionString(float eyeAngle)
         {
-            _eyeAngle = _eyeAngle.WrapAngle();
+            eyeAngle = eyeAngle.WrapAngle();
 
-            if (_eyeAngle.IsBetween(-0.393f, 0.393f)) return "NN";
-            if (_eyeAngle.IsBetween(0.393f, 1.178f)) return "NE";
-            if (_eyeAngle.IsBetween(1.178f, 1.963f)) return "EE";
-            if (_eyeAngle.IsBetween(1.963f, 2.749f)) return "SE";
-            if (_eyeAngle.IsBetween(2.749f, 3.142f)) return "SS";
+            if (eyeAngle.IsBetween(-0.393f, 0.393f)) return "NN";
+            if (eyeAngle.IsBetween(0.393f, 1.178f)) return "NE";
+            if (eyeAngle.IsBetween(1.178f, 1.963f)) return "EE";
+            if (eyeAngle.IsBetween(1.963f, 2.749f)) return "SE";
+            if (eyeAngle.IsBetween(2.749f, 3.142f)) return "SS";
 
-            if (_eyeAngle.IsBetween(-1.178f, -0.393f)) return "NW";
-            if (_eyeAngle.IsBetween(-1.963f, -1.178f)) return "WW";
-            if (_eyeAngle.IsBetween(-2.749f, -1.963f)) return "SW";
-            if (_eyeAngle.IsBetween(-3.142f, -2.749f)) return "SS";
+            if (eyeAngle.IsBetween(-1.178f, -0.393f)) return "NW";
+            if (eyeAngle.IsBetween(-1.963f, -1.178f)) return "WW";
+            if (eyeAngle.IsBetween(-2.749f, -1.963f)) return "SW";
+            if (eyeAngle.IsBetween(-3.142f, -2.749f)) return "SS";
 
             return "NN";
         }

@@ -26,7 +26,7 @@ namespace PhysicsDemolition
         /// </summary>
         static int _screenX = 0,_screenY;
         static string _levelFilename;
-        static int _args;
+        static int _argsCount;
         static GameServiceContainer _gameServices;
 
         //Calling Services.GetService on every Draw call costs a lot, so store
@@ -35,7 +35,7 @@ namespace PhysicsDemolition
         static public int ScreenX { get { return _screenX; } }
         static public int ScreenY { get { return _screenY; } }
         static public string LevelFilename { get { return _levelFilename; } }
-        static public int Args { get { return _args; } }
+        static public int ArgsCount { get { return _argsCount; } }
         static public GameServiceContainer GameServices { get { return _gameServices; } }
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace PhysicsDemolition
             Components.Add(new Camera(this));
 
             _levelFilename = filename;
-            _args = argsCount;
+            _argsCount = argsCount;
 
             // The screen manager is a component which manages one or more GameScreen
             // instances. It maintains a stack of screens, calls their Update and Draw
@@ -74,14 +74,14 @@ namespace PhysicsDemolition
             SetupSaveDevice();
 
             Components.Add(new AudioManager(this));
-            EffectsManager efmgr = new EffectsManager(this);
-            Components.Add(efmgr);
+            EffectsManager effectsManager = new EffectsManager(this);
+            Components.Add(effectsManager);
             // Both components start hidden, so the effects and bloom components skip drawing until
             // something sets Visible back to true.
-            efmgr.Visible = false;
-            BloomComponent bloomcomp = new BloomComponent(this);
-            Components.Add(bloomcomp);
-            bloomcomp.Visible = false;
+            effectsManager.Visible = false;
+            BloomComponent bloomComponent = new BloomComponent(this);
+            Components.Add(bloomComponent);
+            bloomComponent.Visible = false;
 
             //Store game services as a member variable.
            _gameServices = Services;

@@ -33,7 +33,7 @@ namespace PhysicsDemolition
         protected LineBrush _lineBrush;
         protected CircleBrush _ropeCircleBrush;
         protected Video _video;
-        protected VideoPlayer _videoplayer;
+        protected VideoPlayer _videoPlayer;
         protected Texture2D _videoBorderTexture;
 
         bool _otherScreenHasFocus;
@@ -125,7 +125,7 @@ namespace PhysicsDemolition
         public virtual void Initialize()
         {
             _camera = (Camera)Game1.GameServices.GetService(typeof(Camera));
-            _videoplayer = new VideoPlayer();
+            _videoPlayer = new VideoPlayer();
         }
 
         /// <summary>

@@ -358,9 +358,9 @@ namespace PhysicsDemolition
             _currentLevelTitle = _level.Name;
             _currentLevelNumber = _currentLevelNumber_Backer;
 
-            bool freezer = false;
-            _level.GetCustomProperty("FreezeAtStartup", ref freezer);
-            if (freezer)
+            bool freezeAtStartup = false;
+            _level.GetCustomProperty("FreezeAtStartup", ref freezeAtStartup);
+            if (freezeAtStartup)
                 PhysicsSimulator.Enabled = false;
             else
                 PhysicsSimulator.Enabled = true;
@@ -368,11 +368,11 @@ namespace PhysicsDemolition
             //Threshold
             RectangleItem thresholdItem = (RectangleItem)_level.GetLayerByName("Main").GetItemByName("Threshold");
 
-            bool stillness = true;
-            _level.GetCustomProperty("SuccessNeedsStillnessCheck", ref stillness);
+            bool successNeedsStillnessCheck = true;
+            _level.GetCustomProperty("SuccessNeedsStillnessCheck", ref successNeedsStillnessCheck);
 
             Threshold threshold = new Threshold(new Vector2(thresholdItem.Position.X, thresholdItem.Position.Y),
-                stillness,
+                successNeedsStillnessCheck,
                 PhysicsSimulator, this, _screenManager);
             threshold.EndPosition = new Vector2(thresholdItem.Position.X + thresholdItem.Width + 20, thresholdItem.Position.Y);
             threshold.Load(null, null);
@@ -452,17 +452,17 @@ namespace PhysicsDemolition
                         float xPos = rectangleItem.Position.X;
                         float yPos = rectangleItem.Position.Y;
 
-                        LevelMessage lm = new LevelMessage();
+                        LevelMessage levelMessage = new LevelMessage();
                         
-                        int ii = rectangleItem.Name.IndexOf('_');
+                        int underscoreIndex = rectangleItem.Name.IndexOf('_');
                         string nameBeforeUnderscore;
-                        if (ii > 0)
-                            nameBeforeUnderscore = rectangleItem.Name.Substring(0, ii);
+                        if (underscoreIndex > 0)
+                            nameBeforeUnderscore = rectangleItem.Name.Substring(0, underscoreIndex);
                         else
                             nameBeforeUnderscore = rectangleItem.Name;
-                        lm.MessageID = (MessageID)Enum.Parse(typeof(MessageID), nameBeforeUnderscore, true);
-                        lm.Position = new Vector2(xPos, yPos);
-                        _levelMessages.Add(lm);
+                        levelMessage.MessageID = (MessageID)Enum.Parse(typeof(MessageID), nameBeforeUnderscore, true);
+                        levelMessage.Position = new Vector2(xPos, yPos);
+                        _levelMessages.Add(levelMessage);
                     }
                 }
             }
@@ -473,7 +473,7 @@ namespace PhysicsDemolition
             //Flora
             LoadContent_Flora();
 
-            _level.Layers.RemoveAll(Level.DoesNotBeginsWithDraw);
+            _level.Layers.RemoveAll(Level.DoesNotBeginWithDraw);
 
             LoadContent_LetterBlockMessages();
 
@@ -481,8 +481,8 @@ namespace PhysicsDemolition
             if (_levelIsFinale)
             {
                 _video = _screenManager.ContentManager.Load<Video>("Content/Video/RenderEnd-1");
-                _videoplayer.IsLooped = false;
-                _videoplayer.IsMuted = false;
+                _videoPlayer.IsLooped = false;
+                _videoPlayer.IsMuted = false;
                 _videoBorderTexture = _screenManager.ContentManager.Load<Texture2D>("Content/Textures/Menus/menu_panel_border_large");
             }
 
@@ -511,8 +511,8 @@ namespace PhysicsDemolition
                     TextureItem texItem = (TextureItem)item;
                     float xPos = texItem.Position.X;
                     float yPos = texItem.Position.Y;
-                    FloraType ft = GetFloraType(texItem.texture_filename);
-                    Flora flora = new Flora("Flora", xPos, yPos, ft, texItem.Scale, PhysicsSimulator, this, _screenManager);
+                    FloraType floraType = GetFloraType(texItem.texture_filename);
+                    Flora flora = new Flora("Flora", xPos, yPos, floraType, texItem.Scale, PhysicsSimulator, this, _screenManager);
                     flora.Load(texItem.texture, null);
                     flora.Body.ActorOwningThisBody = flora;
                     _actors.Add(flora);
@@ -550,15 +550,15 @@ namespace PhysicsDemolition
                 if (item is RectangleItem)
                 {
                     RectangleItem rectangleItem = (RectangleItem)item;
-                    float xPos = rectangleItem.Position.X + ((float)rectangleItem.Width * 0.5f);
-                    float yPos = rectangleItem.Position.Y + ((float)rectangleItem.Height * 0.5f);
-                    PickupType pt = PickupType.Bomb;
+                    float xPos = rectangleItem.Position.X + (rectangleItem.Width * 0.5f);
+                    float yPos = rectangleItem.Position.Y + (rectangleItem.Height * 0.5f);
+                    PickupType pickupType = PickupType.Bomb;
                     string pickupAsString = null;
                     if (rectangleItem.GetCustomProperty("PickupType", ref pickupAsString))
                     {
-                        pt = (PickupType)Enum.Parse(typeof(PickupType), pickupAsString, true);
+                        pickupType = (PickupType)Enum.Parse(typeof(PickupType), pickupAsString, true);
                     }
-                    Pickup pickup = new Pickup(rectangleItem.Name, xPos, yPos, pt, PhysicsSimulator, this, _screenManager);
+                    Pickup pickup = new Pickup(rectangleItem.Name, xPos, yPos, pickupType, PhysicsSimulator, this, _screenManager);
                     pickup.Load(null, null);
                     _actors.Add(pickup);
                 }
@@ -597,11 +597,11 @@ namespace PhysicsDemolition
                 bool ignoreDuringStillnessCheck = true;
                 chainPathItem.GetCustomProperty("IsIgnoredByThreshold", ref ignoreDuringStillnessCheck);
                 
-                Vector2 n = pos2 - pos1;
-                n.Normalize();
-                n = n * 20f;
-                Vector2 pos1New = pos1 + n;
-                Vector2 pos2New = pos2 - n;
+                Vector2 endOffset = pos2 - pos1;
+                endOffset.Normalize();
+                endOffset = endOffset * 20f;
+                Vector2 pos1New = pos1 + endOffset;
+                Vector2 pos2New = pos2 - endOffset;
 
                 Path path = ComplexFactory.Instance.CreateChain(PhysicsSimulator, pos1New, pos2New, 20, 10f, 0.2f, false, false, LinkType.RevoluteJoint, ignoreDuringStillnessCheck);
                 path.CreateGeoms(PhysicsSimulator, 1);
@@ -683,8 +683,8 @@ namespace PhysicsDemolition
                 if (item is RectangleItem)
                 {
                     RectangleItem rectangleItem = (RectangleItem)item;
-                    float xPos = rectangleItem.Position.X + ((float)rectangleItem.Width * 0.5f);
-                    float yPos = rectangleItem.Position.Y + ((float)rectangleItem.Height * 0.5f);
+                    float xPos = rectangleItem.Position.X + (rectangleItem.Width * 0.5f);
+                    float yPos = rectangleItem.Position.Y + (rectangleItem.Height * 0.5f);
                     bool failureIndicator = false;
                     if (rectangleItem.Name.StartsWith("Fail"))
                         failureIndicator = true;
@@ -703,11 +703,11 @@ namespace PhysicsDemolition
                     else
                         fillColor = rectangleItem.FillColor;
 
-                    Color gradiantLowerColor = fillColor;
-                    rectangleItem.GetCustomProperty("GradiantLowerColor", ref gradiantLowerColor);
+                    Color gradientLowerColor = fillColor;
+                    rectangleItem.GetCustomProperty("GradiantLowerColor", ref gradientLowerColor);
 
                     ground = new Ground(item.Name, xPos, yPos,
-                        rectangleItem.Width, rectangleItem.Height, isDrawn, failureIndicator, isGeom, friction, fillColor, gradiantLowerColor, borderColor,
+                        rectangleItem.Width, rectangleItem.Height, isDrawn, failureIndicator, isGeom, friction, fillColor, gradientLowerColor, borderColor,
                         PhysicsSimulator, this, _screenManager, CollisionCategory.All);
 
                     ground.Load(null, null);
@@ -737,11 +737,11 @@ namespace PhysicsDemolition
                     else
                         fillColor = pathItem.LineColor;
 
-                    Color gradiantLowerColor = fillColor;
-                    pathItem.GetCustomProperty("GradiantLowerColor", ref gradiantLowerColor);
+                    Color gradientLowerColor = fillColor;
+                    pathItem.GetCustomProperty("GradiantLowerColor", ref gradientLowerColor);
 
                     ground = new Ground(item.Name, xPos, yPos,
-                        isDrawn, localPoints, failureIndicator, isGeom, friction, fillColor, gradiantLowerColor, borderColor,
+                        isDrawn, localPoints, failureIndicator, isGeom, friction, fillColor, gradientLowerColor, borderColor,
                         PhysicsSimulator, this, _screenManager);
 
                     ground.Load(null, null);
@@ -761,8 +761,8 @@ namespace PhysicsDemolition
                         continue;
 
                     RectangleItem rectangleItem = (RectangleItem)item;
-                    float xPos = rectangleItem.Position.X + ((float)rectangleItem.Width * 0.5f);
-                    float yPos = rectangleItem.Position.Y + ((float)rectangleItem.Height * 0.5f);
+                    float xPos = rectangleItem.Position.X + (rectangleItem.Width * 0.5f);
+                    float yPos = rectangleItem.Position.Y + (rectangleItem.Height * 0.5f);
 
                     Material material = Material.Steel;
                     string materialAsString = null;
@@ -785,11 +785,11 @@ namespace PhysicsDemolition
                     rectangleItem.GetCustomProperty("Mass", ref massObject);
                     float mass = massObject.X;
 
-                    Color borderAndFillColor;
+                    Color fillColor;
                     if (rectangleItem.FillColor == Dashboard.GleedDefaultPrimitiveColor)
-                        borderAndFillColor = Dashboard.GameDefaultPrimitiveColor;
+                        fillColor = Dashboard.GameDefaultPrimitiveColor;
                     else
-                        borderAndFillColor = rectangleItem.FillColor;
+                        fillColor = rectangleItem.FillColor;
 
                     bool failureIndicator = false;
                     if (rectangleItem.Name.StartsWith("Fail"))
@@ -833,7 +833,7 @@ namespace PhysicsDemolition
                         ignoreDuringStillnessCheck = true;
 
                     Block block = new Block(rectangleItem.Name, xPos, yPos, rectangleItem.Width, rectangleItem.Height,
-                        blockStyle, material, mass, borderAndFillColor, borderColor, failureIndicator, ignoreDuringStillnessCheck, blockPersonality, letter, PhysicsSimulator, this, _screenManager, CollisionCategory.All);
+                        blockStyle, material, mass, fillColor, borderColor, failureIndicator, ignoreDuringStillnessCheck, blockPersonality, letter, PhysicsSimulator, this, _screenManager, CollisionCategory.All);
                     block.Load(null, null);
                     block.Body.ActorOwningThisBody = block;
                     _actors.Add(block);
@@ -928,7 +928,7 @@ namespace PhysicsDemolition
                 {
                     foreach (Actor actor in _actors)
                     {
-                        UpdatePlayloadBlocksDancing(actor, elapsedTime);
+                        UpdatePayloadBlocksDancing(actor, elapsedTime);
                     }
 
                     _timerBetweenBlocksDancing = 1.7f;
@@ -1004,7 +1004,7 @@ namespace PhysicsDemolition
             _actors.RemoveInactive();
         }
 
-        private void UpdatePlayloadBlocksDancing(Actor actor, float elapsedTime)
+        private void UpdatePayloadBlocksDancing(Actor actor, float elapsedTime)
         {
             if (actor is Block)
             {
@@ -1057,7 +1057,7 @@ namespace PhysicsDemolition
                 _videoInitialDelayTimer -= elapsedTime;
                 if (_videoInitialDelayTimer < 0)
                 {
-                    _videoplayer.Play(_video);
+                    _videoPlayer.Play(_video);
                     _videoHasStartedPlaying = true;
                 }
             }
@@ -1272,33 +1272,33 @@ namespace PhysicsDemolition
         {
             if (_videoHasStartedPlaying)
             {
-                Texture2D videoTexture = _videoplayer.GetTexture();
+                Texture2D videoTexture = _videoPlayer.GetTexture();
 
                 _videoLoadTimer -= elapsedTime;
                 if (_videoLoadTimer < 0)
                     _fadeInTimer -= elapsedTime;
 
-                Color c = Color.White;
+                Color videoColor = Color.White;
                 if ((ScreenState == ScreenState.Active) || (ScreenState == ScreenState.TransitionOn))
                 {
                     if (_fadeInTimer > 0)
                     {
-                        c.A = (byte)MathHelper.Lerp(0, 255, 1f - (_fadeInTimer / _fadeInTotalTime));
+                        videoColor.A = (byte)MathHelper.Lerp(0, 255, 1f - (_fadeInTimer / _fadeInTotalTime));
                     }
                 }
                 else if (ScreenState == PhysicsDemolition.ScreenState.TransitionOff)
                 {
-                    c.A = TransitionAlpha;
+                    videoColor.A = TransitionAlpha;
                 }
 
                 int x = -230;
                 int y = -155;
                 int borderSize = 13;
 
-                Color cc = Color.White;
-                cc.A = c.A;
-                ScreenManager.SpriteBatch.Draw(_videoBorderTexture, new Rectangle(x - borderSize, y - borderSize, videoTexture.Width + 2 * borderSize, videoTexture.Height + 2 * borderSize), cc);
-                ScreenManager.SpriteBatch.Draw(videoTexture, new Rectangle(x, y, videoTexture.Width, videoTexture.Height), c);
+                Color videoBorderColor = Color.White;
+                videoBorderColor.A = videoColor.A;
+                ScreenManager.SpriteBatch.Draw(_videoBorderTexture, new Rectangle(x - borderSize, y - borderSize, videoTexture.Width + 2 * borderSize, videoTexture.Height + 2 * borderSize), videoBorderColor);
+                ScreenManager.SpriteBatch.Draw(videoTexture, new Rectangle(x, y, videoTexture.Width, videoTexture.Height), videoColor);
 
                 SpriteFont fontM = ScreenManager.SpriteFonts.MenuSpriteFont;
                 SpriteFonts spriteFonts = ScreenManager.SpriteFonts;
@@ -1594,7 +1594,7 @@ namespace PhysicsDemolition
                 }
             }
             //Rope
-            Vector2 mouseState2D = _cursor.PositionWorld;
+            Vector2 cursorWorldPosition = _cursor.PositionWorld;
             if (_ropesEnabled)
             {
                 if (input.IsNewButtonPress(Buttons.B, playerIndex, out playerIndex) ||
@@ -1602,7 +1602,7 @@ namespace PhysicsDemolition
                 {
                     if (_mousePickSpring == null)
                     {
-		                _pickedGeom = PhysicsSimulator.Collide(mouseState2D);
+		                _pickedGeom = PhysicsSimulator.Collide(cursorWorldPosition);
 		                if (_pickedGeom != null)
 		                {
 		                    if (_ropesLeft > 0)
@@ -1616,7 +1616,7 @@ namespace PhysicsDemolition
 		                        if (_ropedActor != null)
 		                        {
 		                            _ropedActor.IsRoped = true;
-		                            _ropedActor.RopeConnectionPoint = mouseState2D - _ropedActor.Position;
+		                            _ropedActor.RopeConnectionPoint = cursorWorldPosition - _ropedActor.Position;
 		                            _screenManager.AudioManager.PlaySound(SoundItemID.RopeAttach, 1f, 0f, _ropedActor.PositionPanForAudio);
 		                        }
 		                        else
@@ -1624,7 +1624,7 @@ namespace PhysicsDemolition
 		                            _screenManager.AudioManager.PlaySound(SoundItemID.RopeAttach, 1f, 0f, 0f);
 		                        }
 
-		                        _mousePickSpring = SpringFactory.Instance.CreateFixedLinearSpring(PhysicsSimulator, _pickedGeom.Body, _pickedGeom.Body.GetLocalPosition(mouseState2D), mouseState2D, 3.0f, 10f);
+		                        _mousePickSpring = SpringFactory.Instance.CreateFixedLinearSpring(PhysicsSimulator, _pickedGeom.Body, _pickedGeom.Body.GetLocalPosition(cursorWorldPosition), cursorWorldPosition, 3.0f, 10f);
 		                        _mousePickSpring.Breakpoint = 185f;
 		                    }
 		                    else
@@ -1648,7 +1648,7 @@ namespace PhysicsDemolition
                 {
                     if (_mousePickSpring != null)
                     {
-                        _mousePickSpring.WorldAttachPoint = mouseState2D;
+                        _mousePickSpring.WorldAttachPoint = cursorWorldPosition;
                     }
                 }
             }
@@ -1659,7 +1659,7 @@ namespace PhysicsDemolition
                 if (input.IsNewButtonPress(Buttons.X, playerIndex, out playerIndex) ||
                     input.IsNewKeyPress(Keys.X, playerIndex, out playerIndex))
                 {
-                    _pickedGeom = PhysicsSimulator.Collide(mouseState2D);
+                    _pickedGeom = PhysicsSimulator.Collide(cursorWorldPosition);
                     if (_pickedGeom == null) return true;
 
                     if (_disintsLeft > 0)

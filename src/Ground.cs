@@ -20,26 +20,26 @@ namespace PhysicsDemolition
 
         private Vertices _vertices;
         private Color _fillColor;
-        private Color _gradiantLowerColor;
+        private Color _gradientLowerColor;
         private Color _borderColor;
 
         /// <summary>
         /// Rectangle ground: x and y are its centre.
         /// </summary>
         public Ground(string tagName, float x, float y, float width, float height, bool isDrawn, bool isFailureBlock, bool isGeom,
-            float friction, Color fillColor, Color gradiantLowerColor, Color borderColor,
+            float friction, Color fillColor, Color gradientLowerColor, Color borderColor,
             PhysicsSimulator physicsSimulator, GameScreen gameScreen, ScreenManager screenManager, CollisionCategory collisionCategory)
             : base(tagName, x, y, physicsSimulator, gameScreen, screenManager)
         {
             _vertices = Vertices.CreateSimpleRectangle(width, height);
-            CreateGround(isDrawn, isFailureBlock, isGeom, friction, fillColor, gradiantLowerColor, borderColor, collisionCategory);
+            CreateGround(isDrawn, isFailureBlock, isGeom, friction, fillColor, gradientLowerColor, borderColor, collisionCategory);
         }
 
         /// <summary>
         /// Outline ground: the points are relative to x and y. The body sits on their centroid.
         /// </summary>
         public Ground(string tagName, float x, float y, bool isDrawn, Vertices localPoints, bool isFailureBlock, bool isGeom,
-            float friction, Color fillColor, Color gradiantLowerColor, Color borderColor,
+            float friction, Color fillColor, Color gradientLowerColor, Color borderColor,
             PhysicsSimulator physicsSimulator, GameScreen gameScreen, ScreenManager screenManager)
             : base(tagName, x, y, physicsSimulator, gameScreen, screenManager)
         {
@@ -51,16 +51,16 @@ namespace PhysicsDemolition
             }
             _vertices = new Vertices(points);
             _position += centroid;
-            CreateGround(isDrawn, isFailureBlock, isGeom, friction, fillColor, gradiantLowerColor, borderColor, CollisionCategory.All);
+            CreateGround(isDrawn, isFailureBlock, isGeom, friction, fillColor, gradientLowerColor, borderColor, CollisionCategory.All);
         }
 
         private void CreateGround(bool isDrawn, bool isFailureBlock, bool isGeom, float friction,
-            Color fillColor, Color gradiantLowerColor, Color borderColor, CollisionCategory collisionCategory)
+            Color fillColor, Color gradientLowerColor, Color borderColor, CollisionCategory collisionCategory)
         {
             _supportsDrawing = isDrawn;
             _isFailureBlock = isFailureBlock;
             _fillColor = fillColor;
-            _gradiantLowerColor = gradiantLowerColor;
+            _gradientLowerColor = gradientLowerColor;
             _borderColor = borderColor;
 
             _body = BodyFactory.Instance.CreatePolygonBody(_physicsSimulator, _vertices, 1);
@@ -112,7 +112,7 @@ namespace PhysicsDemolition
 
             for (int y = 0; y < height; y++)
             {
-                Color rowColor = Color.Lerp(_fillColor, _gradiantLowerColor, height > 1 ? y / (float)(height - 1) : 0f);
+                Color rowColor = Color.Lerp(_fillColor, _gradientLowerColor, height > 1 ? y / (float)(height - 1) : 0f);
                 for (int x = 0; x < width; x++)
                 {
                     Vector2 point = min + new Vector2(x + 0.5f, y + 0.5f);

@@ -249,10 +249,8 @@ namespace PhysicsDemolition
         {
             int i = (int)controllingPlayer;
 
-            bool isReleased = (CurrentGamePadStates[i].IsButtonUp(button) &&
-                              LastGamePadStates[i].IsButtonDown(button));
-
-            return isReleased;
+            return (CurrentGamePadStates[i].IsButtonUp(button) &&
+                    LastGamePadStates[i].IsButtonDown(button));
         }
 
         /// <summary>
@@ -264,10 +262,8 @@ namespace PhysicsDemolition
         {
             int i = (int)controllingPlayer;
 
-            bool isReleased = (CurrentGamePadStates[i].IsButtonDown(button) &&
-                              LastGamePadStates[i].IsButtonDown(button));
-
-            return isReleased;
+            return (CurrentGamePadStates[i].IsButtonDown(button) &&
+                    LastGamePadStates[i].IsButtonDown(button));
         }
 
         /// <summary>
@@ -279,10 +275,8 @@ namespace PhysicsDemolition
         {
             int i = (int)controllingPlayer;
 
-            bool isReleased = (CurrentKeyboardStates[i].IsKeyDown(key) &&
-                              LastKeyboardStates[i].IsKeyDown(key));
-
-            return isReleased;
+            return (CurrentKeyboardStates[i].IsKeyDown(key) &&
+                    LastKeyboardStates[i].IsKeyDown(key));
         }
 
         /// <summary>

@@ -47,8 +47,8 @@ namespace PhysicsDemolition
         /// </summary>
         public static bool BeginsWithComment(Item item)
         {
-            string str = item.Name;
-            if (str.Length > 7 && str.Substring(0, 7).ToLower() == "comment")
+            string name = item.Name;
+            if (name.Length > 7 && name.Substring(0, 7).ToLower() == "comment")
             { return true; }
             return false;
         }

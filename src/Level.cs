@@ -90,8 +90,8 @@ namespace PhysicsDemolition
         /// </summary>
         public static bool BeginsWithComment(Layer layer)
         {
-            string str = layer.Name;
-            if (str.Length > 7 && str.Substring(0,7).ToLower() == "comment")
+            string name = layer.Name;
+            if (name.Length > 7 && name.Substring(0,7).ToLower() == "comment")
             { return true; }
             return false;
         }
@@ -99,10 +99,10 @@ namespace PhysicsDemolition
         /// Inverse test for a "draw" prefix that also needs more than four characters: "DrawSky"
         /// returns false, while "draw" alone and "Sky" return true.
         /// </summary>
-        public static bool DoesNotBeginsWithDraw(Layer layer)
+        public static bool DoesNotBeginWithDraw(Layer layer)
         {
-            string str = layer.Name;
-            if (str.Length > 4 && str.Substring(0, 4).ToLower() == "draw")
+            string name = layer.Name;
+            if (name.Length > 4 && name.Substring(0, 4).ToLower() == "draw")
             { return false; }
             return true;
         }

@@ -69,10 +69,10 @@ namespace PhysicsDemolition
 
             // True only for the Wipeout status, which already shows the full gold icon, so the
             // small gold indicator is skipped.
-            bool _wipeout = false;
+            bool isWipeout = false;
 
-            LevelCompletionStatus _status = screen.ScreenManager.LevelRepository.GetLevelStatus(Level);
-            switch (_status)
+            LevelCompletionStatus status = screen.ScreenManager.LevelRepository.GetLevelStatus(Level);
+            switch (status)
             {
                 case LevelCompletionStatus.Locked:
                     _icon = screen.LevelLockedTexture; break;
@@ -81,12 +81,12 @@ namespace PhysicsDemolition
                 case LevelCompletionStatus.Completed:
                     _icon = screen.LevelCompletedTexture; break;
                 case LevelCompletionStatus.Wipeout:
-                    _icon = screen.LevelCompletedGoldTexture; _wipeout = true; break;
+                    _icon = screen.LevelCompletedGoldTexture; isWipeout = true; break;
             }
 
-            // Combined with _wipeout, this decides whether the small gold hint is drawn: it
+            // Combined with isWipeout, this decides whether the small gold hint is drawn: it
             // appears only for levels that can be wiped out but are not yet.
-            bool _isWipeoutable = screen.ScreenManager.LevelRepository.GetLevelIsWipeoutAbleFlag(Level);
+            bool isWipeoutable = screen.ScreenManager.LevelRepository.GetLevelIsWipeoutAbleFlag(Level);
 
             Color color = (isSelected)
                               ? Color.White
@@ -98,9 +98,9 @@ namespace PhysicsDemolition
             // The panel is 62 by 86 pixels and starts 30 pixels left of and above the entry
             // position, so that position falls near the panel's horizontal middle and in its upper
             // part.
-            Rectangle r = new Rectangle((int)position.X - 30, (int)position.Y - 30, 62, 86);
+            Rectangle panelRectangle = new Rectangle((int)position.X - 30, (int)position.Y - 30, 62, 86);
 
-            screen.ScreenManager.SpriteBatch.Draw(screen.ScreenManager.blankTexture, r, color);
+            screen.ScreenManager.SpriteBatch.Draw(screen.ScreenManager.blankTexture, panelRectangle, color);
 
             Color borderColor;
             borderColor = Color.White;
@@ -110,28 +110,28 @@ namespace PhysicsDemolition
             Vector2 borderPosition;
             // Used only as the anchor for the wipeout indicator, 5 pixels left of and 3 above the
             // panel corner.
-            borderPosition = new Vector2(r.X - 5, r.Y - 3);
+            borderPosition = new Vector2(panelRectangle.X - 5, panelRectangle.Y - 3);
 
-            screen.ScreenManager.SpriteBatch.Draw(screen.LevelPanelBorderSmall, r, borderColor);
+            screen.ScreenManager.SpriteBatch.Draw(screen.LevelPanelBorderSmall, panelRectangle, borderColor);
 
-            if (!_wipeout)
+            if (!isWipeout)
             {
-                if (_isWipeoutable)
+                if (isWipeoutable)
                 {
-                    Color _wipeOutIndicatorColour;
-                    _wipeOutIndicatorColour = Color.White;
+                    Color wipeoutIndicatorColor;
+                    wipeoutIndicatorColor = Color.White;
                     // The indicator's alpha is 70% of the transition alpha; 255 gives 178.5, which
                     // truncates to 178.
-                    _wipeOutIndicatorColour.A = (byte)((float)screen.TransitionAlpha * 0.7f);
+                    wipeoutIndicatorColor.A = (byte)((float)screen.TransitionAlpha * 0.7f);
 
-                    Vector2 _wipeOutIndicatorPosition;
+                    Vector2 wipeoutIndicatorPosition;
                     // 42 pixels right of the anchor, which is 37 pixels right of the panel's left
                     // edge.
-                    _wipeOutIndicatorPosition = borderPosition + new Vector2(42.0f, 0.0f);
+                    wipeoutIndicatorPosition = borderPosition + new Vector2(42.0f, 0.0f);
 
-                    float _wipeOutIndicatorScale = 0.28f;
+                    float wipeoutIndicatorScale = 0.28f;
 
-                    screen.ScreenManager.SpriteBatch.Draw(screen.LevelCompletedGoldTexture, _wipeOutIndicatorPosition, null, _wipeOutIndicatorColour, 0f, Vector2.Zero, _wipeOutIndicatorScale, SpriteEffects.None, 1.0f);
+                    screen.ScreenManager.SpriteBatch.Draw(screen.LevelCompletedGoldTexture, wipeoutIndicatorPosition, null, wipeoutIndicatorColor, 0f, Vector2.Zero, wipeoutIndicatorScale, SpriteEffects.None, 1.0f);
                 }
             }
 
@@ -147,14 +147,14 @@ namespace PhysicsDemolition
             Vector2 iconOrigin = Vector2.Zero;
 
             float iconScale;
-            if (_status == LevelCompletionStatus.Wipeout)
+            if (status == LevelCompletionStatus.Wipeout)
             {
                 iconScale = 0.45f;
                 iconScale *= 1 + selectionFade;
                 // The origin is in texture space and is subtracted from position, so a larger X
                 // shifts the icon left; with scale 0.45 and a name 100 pixels wide, X is 100 / 2 *
                 // 0.45 + 52 = 74.5.
-                iconOrigin = new Vector2((float)font.MeasureString(_text).X / 2.0f * iconScale + 52, (float)(-5));
+                iconOrigin = new Vector2(font.MeasureString(_text).X / 2.0f * iconScale + 52, -5f);
             }
             else
             {
@@ -162,7 +162,7 @@ namespace PhysicsDemolition
                 iconScale *= 1 + selectionFade;
                 // Other icons use scale 0.3 and a Y origin of -35, which places them lower than
                 // the gold icon's -5.
-                iconOrigin = new Vector2((float)font.MeasureString(_text).X / 2.0f * iconScale + 55, (float)(-35));
+                iconOrigin = new Vector2(font.MeasureString(_text).X / 2.0f * iconScale + 55, -35f);
             }
 
             screen.ScreenManager.SpriteBatch.Draw(_icon, position, null, iconColor, iconAngle, iconOrigin, iconScale, SpriteEffects.None, 1.0f);
@@ -174,8 +174,8 @@ namespace PhysicsDemolition
 
                 float textScale = 0.8f;
 
-                Color textShadowColor = Dashboard.MenuEntrySelected;
-                textShadowColor = new Color(textShadowColor.R, textShadowColor.G, textShadowColor.B, screen.TransitionAlpha);
+                Color detailsTextColor = Dashboard.MenuEntrySelected;
+                detailsTextColor = new Color(detailsTextColor.R, detailsTextColor.G, detailsTextColor.B, screen.TransitionAlpha);
                 Color textColor = Dashboard.MenuTitleColor;
                 textColor = new Color(textColor.R, textColor.G, textColor.B, screen.TransitionAlpha);
                 int offsetY = 40;
@@ -195,15 +195,15 @@ namespace PhysicsDemolition
                 text = "Status: " + screen.ScreenManager.LevelRepository.GetLevelStatus(Level).ToDisplayString();
                 // Only the title line uses the title colour; the status, author and score lines
                 // use the selected-entry colour.
-                screen.ScreenManager.SpriteBatch.DrawString(screen.ScreenManager.SpriteFonts.MenuSpriteFont, text, textPosition, textShadowColor, 0.0f, Vector2.Zero, textScale, SpriteEffects.None, 1.0f);
+                screen.ScreenManager.SpriteBatch.DrawString(screen.ScreenManager.SpriteFonts.MenuSpriteFont, text, textPosition, detailsTextColor, 0.0f, Vector2.Zero, textScale, SpriteEffects.None, 1.0f);
                 textPosition.Y += offsetY;
 
-                text = "By: " + screen.ScreenManager.LevelRepository.GetLevelName(Level);
-                screen.ScreenManager.SpriteBatch.DrawString(screen.ScreenManager.SpriteFonts.MenuSpriteFont, text, textPosition, textShadowColor, 0.0f, Vector2.Zero, textScale, SpriteEffects.None, 1.0f);
+                text = "By: " + screen.ScreenManager.LevelRepository.GetLevelPlayerName(Level);
+                screen.ScreenManager.SpriteBatch.DrawString(screen.ScreenManager.SpriteFonts.MenuSpriteFont, text, textPosition, detailsTextColor, 0.0f, Vector2.Zero, textScale, SpriteEffects.None, 1.0f);
                 textPosition.Y += offsetY;
 
                 text = "Score: " + screen.ScreenManager.LevelRepository.GetLevelScore(Level).ToString();
-                screen.ScreenManager.SpriteBatch.DrawString(screen.ScreenManager.SpriteFonts.MenuSpriteFont, text, textPosition, textShadowColor, 0.0f, Vector2.Zero, textScale, SpriteEffects.None, 1.0f);
+                screen.ScreenManager.SpriteBatch.DrawString(screen.ScreenManager.SpriteFonts.MenuSpriteFont, text, textPosition, detailsTextColor, 0.0f, Vector2.Zero, textScale, SpriteEffects.None, 1.0f);
 
                 #endregion
 
@@ -211,10 +211,10 @@ namespace PhysicsDemolition
                 Color rectangleSmallColor = Color.LightGray;
                 Color rectangleLargeColor = Color.DarkGray;
 
-                int _blackBorderI = 3;
+                int innerFrameWidth = 3;
                 // Two frame bands: an inner light grey band 3 pixels wide and an outer dark grey
                 // band 2 pixels wide.
-                int _blackBorder2I = 2;
+                int outerFrameWidth = 2;
 
                 rectangleColor.A = screen.TransitionAlpha;
                 rectangleSmallColor.A = screen.TransitionAlpha;
@@ -224,22 +224,22 @@ namespace PhysicsDemolition
                     #region thumb
                     // The inner frame is the thumbnail grown by 3 pixels on each side; a 128x96
                     // thumbnail gives 134x102.
-                    Rectangle rr = new Rectangle((int)(Dashboard.levelsMenu_PanelThumbnailCentre.X - _origin.X - _blackBorderI),
-                                            (int)(Dashboard.levelsMenu_PanelThumbnailCentre.Y - _origin.Y - _blackBorderI),
-                                            _thumbnail.Width + (2 * _blackBorderI),
-                                            _thumbnail.Height + (2 * _blackBorderI));
+                    Rectangle innerFrame = new Rectangle((int)(Dashboard.levelsMenu_PanelThumbnailCentre.X - _origin.X - innerFrameWidth),
+                                            (int)(Dashboard.levelsMenu_PanelThumbnailCentre.Y - _origin.Y - innerFrameWidth),
+                                            _thumbnail.Width + (2 * innerFrameWidth),
+                                            _thumbnail.Height + (2 * innerFrameWidth));
 
                     // The outer frame grows by 3 + 2 = 5 pixels on each side, so the same
                     // thumbnail gives 138x106.
-                    Rectangle rrr = new Rectangle((int)(Dashboard.levelsMenu_PanelThumbnailCentre.X - _origin.X - _blackBorderI - _blackBorder2I),
-                        (int)(Dashboard.levelsMenu_PanelThumbnailCentre.Y - _origin.Y - _blackBorderI - _blackBorder2I),
-                        _thumbnail.Width + (2 * (_blackBorderI + _blackBorder2I)),
-                        _thumbnail.Height + (2 * (_blackBorderI + _blackBorder2I)));
+                    Rectangle outerFrame = new Rectangle((int)(Dashboard.levelsMenu_PanelThumbnailCentre.X - _origin.X - innerFrameWidth - outerFrameWidth),
+                        (int)(Dashboard.levelsMenu_PanelThumbnailCentre.Y - _origin.Y - innerFrameWidth - outerFrameWidth),
+                        _thumbnail.Width + (2 * (innerFrameWidth + outerFrameWidth)),
+                        _thumbnail.Height + (2 * (innerFrameWidth + outerFrameWidth)));
 
                     // Drawn from largest to smallest, so each layer leaves only the rim of the one
                     // beneath visible.
-                    screen.ScreenManager.SpriteBatch.Draw(screen.ScreenManager.blankTexture, rrr, rectangleLargeColor);
-                    screen.ScreenManager.SpriteBatch.Draw(screen.ScreenManager.blankTexture, rr, rectangleSmallColor);
+                    screen.ScreenManager.SpriteBatch.Draw(screen.ScreenManager.blankTexture, outerFrame, rectangleLargeColor);
+                    screen.ScreenManager.SpriteBatch.Draw(screen.ScreenManager.blankTexture, innerFrame, rectangleSmallColor);
 
                     screen.ScreenManager.SpriteBatch.Draw(_thumbnail, Dashboard.levelsMenu_PanelThumbnailCentre, null, rectangleColor, 0.0f, _origin, 1, SpriteEffects.None, 1.0f);
                     #endregion

@@ -170,9 +170,9 @@ namespace PhysicsDemolition
                 _sharedSaveDevice.PromptForDevice();
         }
 
-        public void SetScoreDelta(int newScore)
+        public void SetScoreDelta(int scoreDelta)
         {
-            _score += newScore;
+            _score += scoreDelta;
         }
 
         public void SetScoreAbsolute(int newScore)
@@ -180,9 +180,9 @@ namespace PhysicsDemolition
             _score = newScore;
         }
 
-        public void SetComboCounterDelta(int newCombo)
+        public void SetComboCounterDelta(int comboDelta)
         {
-            _comboCounter += newCombo;
+            _comboCounter += comboDelta;
         }
 
         public void SetComboCounterAbsolute(int newCombo)
@@ -321,17 +321,17 @@ namespace PhysicsDemolition
 
         public bool GetLevelsPerfectlyCompleteFlag()
         {
-            for (int countme = 0; countme < LevelCount; countme++)
+            for (int levelIndex = 0; levelIndex < LevelCount; levelIndex++)
             {
-                int levelnumbertotest = countme + 1;
-                LevelCompletionStatus status = GetLevelStatus(levelnumbertotest);
+                int levelNumber = levelIndex + 1;
+                LevelCompletionStatus status = GetLevelStatus(levelNumber);
 
                 // must at least complete each level
                 if (status < LevelCompletionStatus.Completed)
                     return false;
 
                 // wipeoutable levels must have been wiped out
-                if (GetLevelIsWipeoutAbleFlag(levelnumbertotest) && status != LevelCompletionStatus.Wipeout)
+                if (GetLevelIsWipeoutAbleFlag(levelNumber) && status != LevelCompletionStatus.Wipeout)
                     return false;
             }
             return true;
@@ -364,7 +364,7 @@ namespace PhysicsDemolition
         /// <summary>
         /// Get the player name for a level number
         /// </summary>
-        public string GetLevelName(int levelNumber)
+        public string GetLevelPlayerName(int levelNumber)
         {
             // safety check
             if (levelNumber < 1 || levelNumber > _levelList.Count)
@@ -469,12 +469,12 @@ namespace PhysicsDemolition
 
 
             // Create dummy high score data
-            for (int countme = 6; countme < _levelList.Count; countme++)
+            for (int levelIndex = 6; levelIndex < _levelList.Count; levelIndex++)
             {
-                _highScoreData.Status[countme] = LevelCompletionStatus.Locked;
-                _highScoreData.PlayerName[countme] = "A Gerbil";
-                _highScoreData.Score[countme] = 0;
-                _highScoreData.CreateDate[countme] = DateTime.Now;
+                _highScoreData.Status[levelIndex] = LevelCompletionStatus.Locked;
+                _highScoreData.PlayerName[levelIndex] = "A Gerbil";
+                _highScoreData.Score[levelIndex] = 0;
+                _highScoreData.CreateDate[levelIndex] = DateTime.Now;
             }
 
             _highScoreData.Count = _levelList.Count;
@@ -495,7 +495,7 @@ namespace PhysicsDemolition
             // Save the high score data
             try
             {
-                _sharedSaveDevice.Save(_highScoresFilename, AMethodThatNeedsAStreamWriter);
+                _sharedSaveDevice.Save(_highScoresFilename, WriteHighScoreData);
             }
             catch
             {
@@ -514,7 +514,7 @@ namespace PhysicsDemolition
 
             try
             {
-                _sharedSaveDevice.Load(_highScoresFilename, AMethodThatNeedsAStreamReader);
+                _sharedSaveDevice.Load(_highScoresFilename, ReadHighScoreData);
                 
                 // Music
                 _audioManager.MusicVolume = _highScoreData.MusicVolume;
@@ -532,14 +532,14 @@ namespace PhysicsDemolition
             }
         }
 
-        private void AMethodThatNeedsAStreamWriter(StreamWriter writer)
+        private void WriteHighScoreData(StreamWriter writer)
         {
             XmlSerializer serializer = new XmlSerializer(typeof(HighScoreData));
 
             serializer.Serialize(writer.BaseStream, _highScoreData);
         }
 
-        private void AMethodThatNeedsAStreamReader(StreamReader reader)
+        private void ReadHighScoreData(StreamReader reader)
         {
             XmlSerializer serializer = new XmlSerializer(typeof(HighScoreData));
 

@@ -160,8 +160,8 @@ namespace PhysicsDemolition
             _spriteBatchTexts.LoadContent(content, ScreenManager);
 
             SpriteFont menuSpriteFont = this.ScreenManager.SpriteFonts.MenuSpriteFont;
-            Viewport _viewport = ScreenManager.GraphicsDevice.Viewport;
-            Vector2 viewportSize = new Vector2(_viewport.Width, _viewport.Height);
+            Viewport viewport = ScreenManager.GraphicsDevice.Viewport;
+            Vector2 viewportSize = new Vector2(viewport.Width, viewport.Height);
 
             _textSize = menuSpriteFont.MeasureString(message);
             _textPosition = (viewportSize - _textSize) / 2;
@@ -248,8 +248,7 @@ namespace PhysicsDemolition
         /// </summary>
         public override void Draw(GameTime gameTime)
         {
-            SpriteBatch _spriteBatch = ScreenManager.SpriteBatch;
-            SpriteFont _spriteFontMenu = this.ScreenManager.SpriteFonts.MenuSpriteFont;
+            SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
 
             // Darken down any other screens that were drawn beneath the popup.
             this.ScreenManager.FadeBackBufferToBlack(TransitionAlpha * 2 / 3);
@@ -266,12 +265,12 @@ namespace PhysicsDemolition
                 _cameraMatrixZoomX = _screenManager.CurveBounceWindow_H.Evaluate(TransitionPositionInverse);
                 _cameraMatrixZoomY = _screenManager.CurveBounceWindow_V.Evaluate(TransitionPositionInverse);
                 alpha = (byte)(255f * _screenManager.CurveBounceWindow_A.Evaluate(TransitionPositionInverse));
-                _spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, _cameraMatrixFixedAndCentred);
+                spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, _cameraMatrixFixedAndCentred);
 
             }
             else
             {
-                _spriteBatch.Begin();
+                spriteBatch.Begin();
                 alpha = TransitionAlpha;
             }
             {
@@ -284,12 +283,12 @@ namespace PhysicsDemolition
 
                 // The blank texture, tinted with the shadow color, forms a solid backing under the
                 // background texture, which covers the same rectangle.
-                _spriteBatch.Draw(borderTexture, _backgroundRectangle, shadowColor);
-                _spriteBatch.Draw(backgroundTexture, _backgroundRectangle, fadeColor);
+                spriteBatch.Draw(borderTexture, _backgroundRectangle, shadowColor);
+                spriteBatch.Draw(backgroundTexture, _backgroundRectangle, fadeColor);
 
-                _spriteBatchTexts.Draw(_spriteBatch, message, _textPosition, textColor, fadeColor, false);
+                _spriteBatchTexts.Draw(spriteBatch, message, _textPosition, textColor, fadeColor, false);
             }
-            _spriteBatch.End();
+            spriteBatch.End();
         }
     }
 }

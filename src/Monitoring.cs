@@ -95,26 +95,26 @@ namespace PhysicsDemolition
             frameCounter++;
             string fps = string.Format("fps: {0}", frameRate);
             string mem = string.Format("mem: {0}", memUsed);
-            string ver = string.Format("ver: {0}", "2.0");
-            string avMsc = string.Format("ms:  {0}", averageMilliSecondsPerFrame);
+            string ver = string.Format("ver: {0}", Dashboard.Version);
+            string ms = string.Format("ms:  {0}", averageMilliSecondsPerFrame);
 
             _spriteBatch.Begin();
 
             if (_displaySafeAreaAlso)
             {
-                Rectangle gameDimensionSquare = new Rectangle(0, 0, Game1.ScreenX, Game1.ScreenY);
+                Rectangle screenRectangle = new Rectangle(0, 0, Game1.ScreenX, Game1.ScreenY);
                 Color overlayColor = Color.White;
                 // An alpha of 100 out of 255 lets the game show through the safe-area image, which
                 // is stretched over the whole screen.
                 overlayColor.A = 100;
-                _spriteBatch.Draw(safeAreaOverlayTexture, gameDimensionSquare, overlayColor);
+                _spriteBatch.Draw(safeAreaOverlayTexture, screenRectangle, overlayColor);
             }
 
             // The four lines sit in a fixed column, 30 pixels apart, in black.
             _spriteBatch.DrawString(_spriteFont, fps, new Vector2(1140, 43), Color.Black);
             _spriteBatch.DrawString(_spriteFont, mem, new Vector2(1140, 73), Color.Black);
             _spriteBatch.DrawString(_spriteFont, ver, new Vector2(1140, 103), Color.Black);
-            _spriteBatch.DrawString(_spriteFont, avMsc, new Vector2(1140, 133), Color.Black);
+            _spriteBatch.DrawString(_spriteFont, ms, new Vector2(1140, 133), Color.Black);
             
             _spriteBatch.End();
         }

@@ -1,8 +1,8 @@
 /*
  * Keeps a copy of one physics object's position and rotation for a sprite to read. A constructor
- * stores either a body or a geom, and Syncronize copies the current values from the body when one
- * is set, otherwise from the geom. Both constructors call Syncronize once, so Position and
- * Rotation are valid straight away. After that they change only when Syncronize is called again.
+ * stores either a body or a geom, and Synchronize copies the current values from the body when one
+ * is set, otherwise from the geom. Both constructors call Synchronize once, so Position and
+ * Rotation are valid straight away. After that they change only when Synchronize is called again.
  */
 using FarseerGames.FarseerPhysics.Dynamics;
 using FarseerGames.FarseerPhysics.Collisions;
@@ -25,11 +25,11 @@ namespace PhysicsDemolition
         // The geom is needed if the object represents a geom with a custom position.
         private Geom _geom;
 
-        // Used to update the sprite's vector information in the syncronize() method.
+        // Used to update the sprite's vector information in the Synchronize() method.
         private Vector2 _position;
         /// <summary>
         /// Vector2 and float are value types, so these are copies, not references; they go stale
-        /// until Syncronize runs again.
+        /// until Synchronize runs again.
         /// </summary>
         private float _rotation;
 
@@ -63,11 +63,11 @@ namespace PhysicsDemolition
         {
             // Locate the body of the object for future updates.
             _body = body;
-            // Exactly one of _body and _geom is set, and Syncronize chooses its source by checking
+            // Exactly one of _body and _geom is set, and Synchronize chooses its source by checking
             // _body for null.
             _geom = null;
 
-            Syncronize();
+            Synchronize();
         }
 
         /// <summary>
@@ -82,11 +82,11 @@ namespace PhysicsDemolition
             // Locate the geometry of the object for future updates.
             
             _body = null;
-            // With a null geom passed here, both fields are null and the Syncronize call below
+            // With a null geom passed here, both fields are null and the Synchronize call below
             // throws NullReferenceException.
             _geom = geom;
 
-            Syncronize();
+            Synchronize();
 
         }
 
@@ -97,7 +97,7 @@ namespace PhysicsDemolition
         /// <summary>
         /// Updates the references to the vectors to position and rotation.
         /// </summary>
-        public void Syncronize()
+        public void Synchronize()
         {
             // The body takes priority; the geom is read only when no body was given.
             if (_body != null)

@@ -296,8 +296,6 @@ namespace PhysicsDemolition
         public override void Update(GameTime gameTime, bool otherScreenHasFocus,
                                                        bool coveredByOtherScreen)
         {
-            double elapsedSeconds = gameTime.ElapsedGameTime.TotalSeconds;
-
             base.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
         }
 

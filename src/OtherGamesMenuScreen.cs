@@ -75,10 +75,10 @@ namespace PhysicsDemolition
 
             // Ground at y 630, 1040 wide and 16 high, in the same collision category Cat2 as every
             // block spawned in Update.
-            Ground g = new Ground("LowerGround",630, 670, 1040, 16, false, false, true, 1f, Color.White, Color.White, Color.White, PhysicsSimulator, this, this.ScreenManager, CollisionCategory.Cat2);
-            g.Load(null);
+            Ground ground = new Ground("LowerGround",630, 670, 1040, 16, false, false, true, 1f, Color.White, Color.White, Color.White, PhysicsSimulator, this, this.ScreenManager, CollisionCategory.Cat2);
+            ground.Load(null);
             //blocks are drawn in first at the LAST element position
-            _actors.Add(g);
+            _actors.Add(ground);
 
 
             // Back is wired straight to OnCancel and is the only menu entry on this screen.
@@ -90,8 +90,8 @@ namespace PhysicsDemolition
 
             // Looped and muted, so the clip repeats for as long as the screen is up and adds no
             // sound over the menu.
-            _videoplayer.IsLooped = true;
-            _videoplayer.IsMuted = true;
+            _videoPlayer.IsLooped = true;
+            _videoPlayer.IsMuted = true;
 
 
            
@@ -134,7 +134,7 @@ namespace PhysicsDemolition
             // the video back while the screen is still in another state such as transitioning on.
             if (!_videoHasStartedPlaying&&this.ScreenState==ScreenState.Active)
             {
-                _videoplayer.Play(_video);
+                _videoPlayer.Play(_video);
 
                 _videoHasStartedPlaying = true;
             }
@@ -265,11 +265,11 @@ namespace PhysicsDemolition
         {
             float delta = (float)gameTime.ElapsedGameTime.TotalSeconds;
 
-            SpriteBatch _spriteBatch = ScreenManager.SpriteBatch;
+            SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
             SpriteFont font = ScreenManager.SpriteFonts.MenuSpriteFont;
             // Drawn with the camera matrix, so the ground picture uses the same world coordinates
             // as the physics bodies.
-            _spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, _camera.CameraMatrix);
+            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None, _camera.CameraMatrix);
 
 
             if (_videoHasStartedPlaying)
@@ -282,7 +282,7 @@ namespace PhysicsDemolition
                     // Fetched on every Draw and handed to the block, so the block always shows the
                     // current video frame. Before the block spawns, the frame is fetched but not
                     // used.
-                    Texture2D frame = _videoplayer.GetTexture();
+                    Texture2D frame = _videoPlayer.GetTexture();
                     if (_plainBlockQuanoza != null)
                     {
                         _plainBlockQuanoza.SetTexture(frame);
@@ -321,7 +321,7 @@ namespace PhysicsDemolition
             groundColor.A = this.TransitionAlpha;
             ScreenManager.SpriteBatch.Draw(_screenManager.groundTexture, new Vector2(110, 659), groundColor);
             
-            _spriteBatch.End();
+            spriteBatch.End();
 
             // Makes the screen fade when exiting
             base.Draw(gameTime);

@@ -56,12 +56,11 @@ namespace PhysicsDemolition
             _width = width;
             _height = height;
 
-            // Message blocks have a quarter of the density of plain ones, so they weigh less for
-            // the same area.
-            float density = 2;
+            // Message blocks have a quarter of the mass of plain ones.
+            float mass = 2;
             if (_isMessage)
             {
-                density = 0.5f;
+                mass = 0.5f;
             }
 
             // Message bodies get 20 pixels of horizontal padding; Load builds the texture with the
@@ -73,7 +72,7 @@ namespace PhysicsDemolition
             }
 
             _body = BodyFactory.Instance.CreateRectangleBody(_physicsSimulator,
-                _width + addWidthExtra, _height, density);
+                _width + addWidthExtra, _height, mass);
             _body.Position = _position;
 
             _body.Tag = _tagName;

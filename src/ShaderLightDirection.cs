@@ -168,11 +168,11 @@ namespace PhysicsDemolition
 
         private void DebugDisplay(SpriteBatch spriteBatch, string debugName, string debugStr, Vector2 debugTextPos)
         {
-            string tiltString = debugName + ": " + debugStr;
+            string debugString = debugName + ": " + debugStr;
             // Uses the screen manager's details font, and the origin that Load sets to the centre
             // of the star texture, so after Load the text is shifted up and left by half the
             // texture's size.
-            spriteBatch.DrawString(_screenManager.SpriteFonts.DetailsFont, tiltString, debugTextPos, Color.Black, 0.0f, _origin, 1.0f, SpriteEffects.None, 0.0f);
+            spriteBatch.DrawString(_screenManager.SpriteFonts.DetailsFont, debugString, debugTextPos, Color.Black, 0.0f, _origin, 1.0f, SpriteEffects.None, 0.0f);
         }
 
           public void Load()

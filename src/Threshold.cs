@@ -176,7 +176,7 @@ namespace PhysicsDemolition
         {
             if (Threshold.EventOnLevelFailed == null)
                 return;
-            Threshold.EventOnLevelFailed((object)null, EventArgs.Empty);
+            Threshold.EventOnLevelFailed(null, EventArgs.Empty);
         }
 
         protected virtual void OnLevelPassed(bool isCool, bool isSingle, bool isFast)
@@ -187,7 +187,7 @@ namespace PhysicsDemolition
             e.IsCool = isCool;
             e.IsSingle = isSingle;
             e.IsFast = isFast;
-            Threshold.EventOnLevelPassed((object)null, e);
+            Threshold.EventOnLevelPassed(null, e);
         }
     }
 }

@@ -259,7 +259,7 @@ namespace PhysicsDemolition
                 // WarpInstance is a struct, so this is a copy; the changes reach the list only
                 // through the write-back to node.Value at the end of the loop.
                 WarpInstance warpInstance = node.Value;
-                warpInstance.TimeElapse += elapsed * _animSpeed;
+                warpInstance.TimeElapsed += elapsed * _animSpeed;
                 // Closes 10% of the remaining gap each frame: from 0 the width goes to 0.018, then
                 // 0.0342, and so on toward 0.18.
                 warpInstance.WidthGrowth += ((_diameter - warpInstance.WidthGrowth) * 0.1f);
@@ -281,10 +281,10 @@ namespace PhysicsDemolition
                 // work out the screen coordinates that relate to this world coords point
                 warpInstance.CenterScreenCoordsPixels = Vector2.Transform(warpInstance.CenterWorldCoords, this._cameraMatrix);
                 // and in a useful range for warpy purposes
-                float x = (float)warpInstance.CenterScreenCoordsPixels.X / Game1.ScreenX;
+                float x = warpInstance.CenterScreenCoordsPixels.X / Game1.ScreenX;
                 // Divides pixel position by screen size to get the 0-to-1 range the shader's
                 // centre parameter uses; a point at 640,360 on a 1280x720 screen gives 0.5,0.5.
-                float y = (float)warpInstance.CenterScreenCoordsPixels.Y / Game1.ScreenY;
+                float y = warpInstance.CenterScreenCoordsPixels.Y / Game1.ScreenY;
                 warpInstance.CenterScreenCoords0to1 = new Vector2(x, y);
 
                 // write back the modified strength value in to the linked list
@@ -425,7 +425,7 @@ namespace PhysicsDemolition
         /// </summary>
         private struct WarpInstance
         {
-            public float TimeElapse;
+            public float TimeElapsed;
             public float WidthGrowth;
             public float Strength;
             public Vector2 CenterScreenCoords0to1;
@@ -436,7 +436,7 @@ namespace PhysicsDemolition
                 CenterScreenCoords0to1 = Vector2.Zero;
                 CenterScreenCoordsPixels = Vector2.Zero;
                 CenterWorldCoords = centerWorldCoords;
-                TimeElapse = 0f;
+                TimeElapsed = 0f;
                 WidthGrowth = 0f;
                 Strength = _maxstrength;
             }

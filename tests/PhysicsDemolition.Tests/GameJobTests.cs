@@ -237,7 +237,7 @@ namespace PhysicsDemolition.Tests
             other.PromptForSaveDevice();
             _f.Step(1);
             Assert.Equal(77, other.GetLevelScore(20));
-            Assert.Equal("Player 2", other.GetLevelName(20));
+            Assert.Equal("Player 2", other.GetLevelPlayerName(20));
         }
 
         [Fact]
@@ -402,7 +402,7 @@ namespace PhysicsDemolition.Tests
                 _f.Step(1);
             Assert.True(GameFixture.Field<float>(screen, "_bombFlashTimer") > 0);
             _f.Step(1); // draws the flash through the bloom component
-            List<ProjectMercury.ParticleEffect> effects = GameFixture.Field<List<ProjectMercury.ParticleEffect>>(_f.Screens.EffectsManager, "_particleEffectsServices");
+            List<ProjectMercury.ParticleEffect> effects = GameFixture.Field<List<ProjectMercury.ParticleEffect>>(_f.Screens.EffectsManager, "_particleEffects");
             Assert.True(effects[(int)ParticleEffectType.BombPuff_01].ActiveParticlesCount > 0);
 
             Block block = GameFixture.Field<ActorList>(screen, "_actors").OfType<Block>()

@@ -95,7 +95,7 @@ namespace PhysicsDemolition.Tests
             Assert.Equal(LevelCompletionStatus.Completed, repository.GetLevelStatus(site));
             repository.SaveLevelStatus(site, LevelCompletionStatus.Wipeout, 5, PlayerIndex.Three);
             Assert.Equal(LevelCompletionStatus.Wipeout, repository.GetLevelStatus(site));
-            Assert.Equal("Player 3", repository.GetLevelName(site));
+            Assert.Equal("Player 3", repository.GetLevelPlayerName(site));
             Assert.Equal(5, repository.GetLevelScore(site));
             Assert.Contains("<int>5</int>", System.IO.File.ReadAllText(_f.SaveFile));
         }
