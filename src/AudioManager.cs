@@ -59,7 +59,7 @@ namespace PhysicsDemolition
         
         List<Song> _songs;
 
-        private float _timer = 3.5f;
+        private float _timer = Dashboard.DelayBetweenAudioPolls;
 
 
         private int _nextSong;
@@ -405,7 +405,7 @@ namespace PhysicsDemolition
 
             if (_timer < 0.0f)
             {
-                _timer = 3.5f;
+                _timer = Dashboard.DelayBetweenAudioPolls;
                 PlayNextSongIfNothingPlaying();
 
             }

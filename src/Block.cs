@@ -460,8 +460,8 @@ namespace PhysicsDemolition
 
         public override void OnHitByBombStrongly()
         {
-            _particleTrailEmitTimer = 0.2f;
-            _particleTrailEmitTotalDuration = 1f;
+            _particleTrailEmitTimer = Dashboard.GerbilTrailDelayBetweenEmitters;
+            _particleTrailEmitTotalDuration = Dashboard.GerbilTrailTotalDuration;
             _particleTrailActive = true;
         }
 
@@ -491,13 +491,13 @@ namespace PhysicsDemolition
                 if (_particleTrailEmitTimer < 0)
                 {
                     _screenManager.EffectsManager.CreateParticleEffect(ParticleEffectType.GerbilSparks_01, Position);
-                    _particleTrailEmitTimer = 0.2f;
+                    _particleTrailEmitTimer = Dashboard.GerbilTrailDelayBetweenEmitters;
                 }
 
                 if (_particleTrailEmitTotalDuration < 0)
                 {
-                    _particleTrailEmitTimer = 0.2f;
-                    _particleTrailEmitTotalDuration = 1f;
+                    _particleTrailEmitTimer = Dashboard.GerbilTrailDelayBetweenEmitters;
+                    _particleTrailEmitTotalDuration = Dashboard.GerbilTrailTotalDuration;
                     _particleTrailActive = false;
                 }
             }
@@ -584,7 +584,7 @@ namespace PhysicsDemolition
 
                         _screenManager.AudioManager.PlaySound(SoundItemID.BlockScoreEffect, 1.0f, 0.0f, PositionPanForAudio);
 
-                        if (_screenManager.LevelRepository.ComboCounter < 8)
+                        if (_screenManager.LevelRepository.ComboCounter < Dashboard.ComboCountForExtraEffects)
                         {
                             _screenManager.AudioManager.PlaySound(SoundItemID.BlockScoreVoice, 1.0f, 0.0f, PositionPanForAudio);
                         }
@@ -593,7 +593,7 @@ namespace PhysicsDemolition
 
                         _hasScored = true;
 
-                        if (_screenManager.LevelRepository.ComboCounter >= 8)
+                        if (_screenManager.LevelRepository.ComboCounter >= Dashboard.ComboCountForExtraEffects)
                         {
                             effectPosition = Position;
                             _screenManager.EffectsManager.CreateParticleEffect(ParticleEffectType.ScoreSparks_02, effectPosition);

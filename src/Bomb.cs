@@ -51,7 +51,7 @@ namespace PhysicsDemolition
 
             _emitterTriggerTimer = _emitterTriggerDelay;
 
-            _bombIntroTimerRemaining = 0.3f;
+            _bombIntroTimerRemaining = Dashboard.BombIntroTime;
 
             _tagName = tag;
         }
@@ -94,9 +94,9 @@ namespace PhysicsDemolition
             {
                 // Only the alpha from this helper is kept, because the scale is replaced just
                 // below by the window bounce curve evaluated at progress 0 to 1.
-                AnimationHelper.GetBounce_AlphaAndScale(_bombIntroTimerRemaining, 0.3f, ref drawAlpha, ref _scale);
+                AnimationHelper.GetBounce_AlphaAndScale(_bombIntroTimerRemaining, Dashboard.BombIntroTime, ref drawAlpha, ref _scale);
 
-                float progress = 1.0f - _bombIntroTimerRemaining / 0.3f;
+                float progress = 1.0f - _bombIntroTimerRemaining / Dashboard.BombIntroTime;
                 _scale.X = _screenManager.CurveBounceWindow.Evaluate(progress);
                 _scale.Y = _scale.X;
             }

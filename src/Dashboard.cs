@@ -211,10 +211,6 @@ namespace PhysicsDemolition
 
         public const float MouseSensitivitySpeed = 4.5f;
 
-        /// <summary>
-        /// ScreenManager.Initialize sets UseMouse to false directly rather than reading this
-        /// constant.
-        /// </summary>
         public const bool DefaultToUsingMouse = false;
 
         //

@@ -76,7 +76,7 @@ namespace PhysicsDemolition
             _contentManager.RootDirectory = "Content";
 
             _particleListForExplosions = new List<ParticleData>(128);
-            _textList = new List<TextData>(32);
+            _textList = new List<TextData>(Dashboard.maximumConcurrentTexts);
             _highlightList = new List<HighlightData>(4);
         }
         #endregion
@@ -561,7 +561,7 @@ namespace PhysicsDemolition
             }
             if (!found)
             {
-                if (_particleListForExplosions.Count < 64)
+                if (_particleListForExplosions.Count < Dashboard.maximumConcurrentParticles)
                     _particleListForExplosions.Add(p);
             }
         }
@@ -596,7 +596,7 @@ namespace PhysicsDemolition
             }
             if (!found)
             {
-                if (_textList.Count < 32)
+                if (_textList.Count < Dashboard.maximumConcurrentTexts)
                     _textList.Add(t);
             }
         }
@@ -614,7 +614,7 @@ namespace PhysicsDemolition
             }
             if (!found)
             {
-                if (_textList.Count < 32)
+                if (_textList.Count < Dashboard.maximumConcurrentTexts)
                     _textList.Add(textData);
             }
         }

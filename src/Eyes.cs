@@ -54,8 +54,8 @@ namespace PhysicsDemolition
             _screenManager = screenManager;
             _gameScreen = gameScreen;
 
-            _blinkIntervalTimer = 2f + RandomHelper.NextFloat();
-            _blinkDurationTimer = 0.15f * RandomHelper.NextFloat(0.5f, 1f);
+            _blinkIntervalTimer = Dashboard.delayBetweenBlinkChecks + RandomHelper.NextFloat();
+            _blinkDurationTimer = Dashboard.durationOfBlink * RandomHelper.NextFloat(0.5f, 1f);
         }
         #endregion
 
@@ -101,8 +101,8 @@ namespace PhysicsDemolition
                     //handle blinking
                     if (_blinkIntervalTimer < 0f)
                     {
-                        _blinkIntervalTimer = 2f;
-                        if (RandomHelper.NextFloat() < 0.1f)
+                        _blinkIntervalTimer = Dashboard.delayBetweenBlinkChecks;
+                        if (RandomHelper.NextFloat() < Dashboard.probabilityOfBlink)
                         {
                             _isBlinking = true;
                             _imageEyeDirectionString = "Blink";
@@ -116,7 +116,7 @@ namespace PhysicsDemolition
                         if (_blinkDurationTimer < 0f)
                         {
                             _isBlinking = false;
-                            _blinkDurationTimer = 0.15f * RandomHelper.NextFloat(0.5f, 1f);
+                            _blinkDurationTimer = Dashboard.durationOfBlink * RandomHelper.NextFloat(0.5f, 1f);
                             _imageEyeDirectionString = GetImageEyeDirectionString(_eyeAngle);
                             _rectangleEye = _screenManager.GlobalSpriteSheet.SourceRectangle(_imageNameEye);
                         }

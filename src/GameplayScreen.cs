@@ -128,7 +128,7 @@ namespace PhysicsDemolition
         bool _runOnceHurryMore;
 
         float _timerBetweenBlocksDancing = 0.8f;
-        float _timerBetweenHurryMessages = 35f;
+        float _timerBetweenHurryMessages = Dashboard.delayBetweenHurryMessages;
         float _timerBetweenHurryMoreMessages = 70f;
         float _timerSinceLastWeapon = 0f;
 
@@ -175,7 +175,7 @@ namespace PhysicsDemolition
                 if ((_weaponUsageTime_Last > 0) && (_weaponUsageTime_First > 0))
                     return _weaponUsageTime_Last - _weaponUsageTime_First;
                 else
-                    return 1;
+                    return Dashboard.WeaponUsageTimeForSingleItem;
             }
         }
 
@@ -264,7 +264,7 @@ namespace PhysicsDemolition
             _levelStatus = LevelStatus.Playing;
 
             //Create physics simulator
-            PhysicsSimulator = new PhysicsSimulator(new Vector2(0, 145));
+            PhysicsSimulator = new PhysicsSimulator(new Vector2(0, Dashboard.Gravity));
 
             PhysicsSimulator.NarrowPhaseCollider = OptionsMenuScreen.FarseerNarrowPhaseCollider;
 
@@ -692,7 +692,7 @@ namespace PhysicsDemolition
                     rectangleItem.GetCustomProperty("IsDrawn", ref isDrawn);
                     bool isGeom = true;
                     rectangleItem.GetCustomProperty("IsGeom", ref isGeom);
-                    float friction = 0.6f;
+                    float friction = Dashboard.GroundFriction;
                     rectangleItem.GetCustomProperty("Friction", ref friction);
                     Color borderColor = Dashboard.GameDefaultPrimitiveBorderColor;
                     rectangleItem.GetCustomProperty("BorderColor", ref borderColor);
@@ -726,7 +726,7 @@ namespace PhysicsDemolition
                     pathItem.GetCustomProperty("IsDrawn", ref isDrawn);
                     bool isGeom = true;
                     pathItem.GetCustomProperty("IsGeom", ref isGeom);
-                    float friction = 0.6f;
+                    float friction = Dashboard.GroundFriction;
                     pathItem.GetCustomProperty("Friction", ref friction);
                     Color borderColor = Dashboard.GameDefaultPrimitiveBorderColor;
                     pathItem.GetCustomProperty("BorderColor", ref borderColor);
@@ -838,7 +838,7 @@ namespace PhysicsDemolition
                     block.Body.ActorOwningThisBody = block;
                     _actors.Add(block);
 
-                    float breakpoint = 0.3f;
+                    float breakpoint = Dashboard.JointBreakpointForPins;
                     rectangleItem.GetCustomProperty("Breakpoint", ref breakpoint);
 
                     Vector2 pin = Vector2.Zero;
@@ -1029,7 +1029,7 @@ namespace PhysicsDemolition
                     CreateLetterBlocks(LetterBlockMessage_Hurry.GetRandomEntry(), _screenManager.CurveWobble);
                     _screenManager.AudioManager.PlaySound(SoundItemID.Hurry, 1f, 0, 0f);
                     _runOnceHurry = true;
-                    _timerBetweenHurryMessages = 35;
+                    _timerBetweenHurryMessages = Dashboard.delayBetweenHurryMessages;
                 }
             }
         }
@@ -1089,7 +1089,7 @@ namespace PhysicsDemolition
                 _fireworkEffects.Add(ParticleEffectType.Firework_02);
                 CreateLetterBlocks(LetterBlockMessage_Wipeout.GetRandomEntry(), _screenManager.CurveUp);
                 _screenManager.AudioManager.PlaySound(SoundItemID.Wipeout, 1f, 0, 0f);
-                _screenManager.LevelRepository.SetScoreDelta(1000);
+                _screenManager.LevelRepository.SetScoreDelta(Dashboard.WipeoutBonusScore);
                 _runOnceWipeout = true;
             }
 
@@ -1235,7 +1235,7 @@ namespace PhysicsDemolition
             if (_bombFlashTimer > 0f)
             {
                 _bombFlashTimer -= elapsedTime;
-                float bloomIntensity = MathHelper.Lerp(0.98f, 1.22f, _bombFlashTimer / 0.55f);
+                float bloomIntensity = MathHelper.Lerp(Dashboard.BombFlashBrightnessEnd, Dashboard.BombFlashBrightnessStart, _bombFlashTimer / Dashboard.BombFlashTimeTotal);
                 _bloomComponent.DrawBright(gameTime, bloomIntensity);
             }
             else
@@ -1579,7 +1579,7 @@ namespace PhysicsDemolition
 
                         Vector2 pos = _cursor.PositionWorld;
 
-                        Bomb bomb = new Bomb(pos.ToString(), pos, 3.0f, PhysicsSimulator, this, _screenManager);
+                        Bomb bomb = new Bomb(pos.ToString(), pos, Dashboard.BombFuse, PhysicsSimulator, this, _screenManager);
                         bomb.Load(_screenManager.bombTexture);
                         bomb.OnTimeout += OnBomb_Timeout;
                         _bombs.Add(bomb);
@@ -1767,7 +1767,7 @@ namespace PhysicsDemolition
             _bombsBurning--;
             _bombs.Remove(sender);
 
-            _bombFlashTimer = 0.55f;
+            _bombFlashTimer = Dashboard.BombFlashTimeTotal;
         }
 
         void OnThreshold_LevelPassed(object sender, ThresholdEventArgs e)

@@ -54,7 +54,7 @@ namespace PhysicsDemolition
         {
             // Row height is the menu font's line spacing plus a fixed 48 pixels of room for the
             // panel and icon.
-            return screen.ScreenManager.SpriteFonts.MenuSpriteFont.LineSpacing + 48;
+            return screen.ScreenManager.SpriteFonts.MenuSpriteFont.LineSpacing + Dashboard.levelColumnVerticalSpacing;
         }
 
         /// <summary>

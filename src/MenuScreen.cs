@@ -40,12 +40,12 @@ namespace PhysicsDemolition
         /// <summary>
         /// This initial value is always overwritten by the constructor's firstBombDelay.
         /// </summary>
-        private float _bombTimer = 7f;
+        private float _bombTimer = Dashboard.BombDelay;
         /// <summary>
         /// Seconds until the one toy block drops; set to float.MaxValue after it fires so it never
         /// fires again.
         /// </summary>
-        private float _topperTimer = 3f;
+        private float _topperTimer = Dashboard.TopperDelay;
         protected bool _menuTitleHasGerbilAction;
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace PhysicsDemolition
         /// <summary>
         /// Constructor.
         /// </summary>
-        public MenuScreen(string menuTitle, bool menuTitleUsesPhysics) :  this(menuTitle, menuTitleUsesPhysics, true, 7f)
+        public MenuScreen(string menuTitle, bool menuTitleUsesPhysics) :  this(menuTitle, menuTitleUsesPhysics, true, Dashboard.BombDelay)
         {
             
         }
@@ -93,7 +93,7 @@ namespace PhysicsDemolition
             if (_menuTitleUsesPhysics)
             {
                 // Gravity points down the screen at 145 units per second squared.
-                PhysicsSimulator = new FarseerGames.FarseerPhysics.PhysicsSimulator(new Vector2(0, 145));
+                PhysicsSimulator = new FarseerGames.FarseerPhysics.PhysicsSimulator(new Vector2(0, Dashboard.Gravity));
                 // NarrowPhaseCollider and MaxContactsToDetect are reached through the type name,
                 // so they are static and apply to every simulator, not just this screen's.
                 FarseerGames.FarseerPhysics.PhysicsSimulator.NarrowPhaseCollider = OptionsMenuScreen.FarseerNarrowPhaseCollider;
@@ -321,13 +321,13 @@ namespace PhysicsDemolition
                 if (_bombTimer < 0)
                 {
                     Vector2 randomPosition = new Vector2(RandomHelper.NextFloat(200, 1000), RandomHelper.NextFloat(160, 165));
-                    var bomb = new Bomb(randomPosition.ToString(), randomPosition, 3, PhysicsSimulator, this, this.ScreenManager);
+                    var bomb = new Bomb(randomPosition.ToString(), randomPosition, Dashboard.BombFuse, PhysicsSimulator, this, this.ScreenManager);
                     bomb.Load(_screenManager.bombTexture);
                     bomb.OnTimeout += OnBomb_Timeout;
                     _bombs.Add(bomb);
                     // Next bomb follows after 7 times a value from 2 to 3, that is between 14 and
                     // 21 seconds.
-                    _bombTimer = 7f * RandomHelper.NextFloat(2, 3);
+                    _bombTimer = Dashboard.BombDelay * RandomHelper.NextFloat(2, 3);
                 }
                 // If a bomb's timeout fires during its Update, OnBomb_Timeout removes it from
                 // _bombs; walking backwards keeps the remaining indices valid.

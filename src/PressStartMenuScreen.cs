@@ -21,7 +21,7 @@ namespace PhysicsDemolition
         /// Constructor.
         /// </summary>
         public PressStartMenuScreen()
-            : base("Press Start!", true, false, 16f)
+            : base("Press Start!", true, false, Dashboard.BombDelayForMainMenu)
         {
             TransitionOnTime = System.TimeSpan.FromSeconds(0.5);
             TransitionOffTime = System.TimeSpan.FromSeconds(0.5);

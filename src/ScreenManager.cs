@@ -241,7 +241,7 @@ namespace PhysicsDemolition
             //
             // default to no UseMouse
             //
-            UseMouse = false;
+            UseMouse = Dashboard.DefaultToUsingMouse;
 
             _spriteFonts = new SpriteFonts(this.ContentManager);
 

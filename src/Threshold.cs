@@ -37,8 +37,8 @@ namespace PhysicsDemolition
         /// Seconds the win condition must hold before the pass is raised, and seconds the fail
         /// condition must hold; each is reset after its event fires.
         /// </summary>
-        float _timerSuccess = 1.0f;
-        float _timerFailure = 5.0f;
+        float _timerSuccess = Dashboard.ThresholdTimer_Success;
+        float _timerFailure = Dashboard.ThresholdTimer_Failure;
 
         public Vector2 EndPosition
         {
@@ -65,10 +65,10 @@ namespace PhysicsDemolition
             // The zone runs from the line's start X at height -1300 to the end point, so the start
             // point's Y is not used. A body counts as still present while its position lies in
             // this box. Moving EndPosition after Load moves the drawn line but not the box.
-            Vector2 firstCorner = new Vector2(_position.X, -1300);
+            Vector2 firstCorner = new Vector2(_position.X, Dashboard.ThresholdYCoordinateUpperLimit);
             Vector2 secondCorner = new Vector2(_endPosition.X, _endPosition.Y);
             _aabb = new AABB(ref firstCorner, ref secondCorner);
-            _lineBrush = new LineBrush(4, Dashboard.ThresholdLineColor);
+            _lineBrush = new LineBrush(Dashboard.ThresholdLineThickness, Dashboard.ThresholdLineColor);
             _lineBrush.Load(Game1.GraphicsDevice);
         }
 
@@ -93,7 +93,7 @@ namespace PhysicsDemolition
                 if (!_successNeedsStillnessCheck || (_successNeedsStillnessCheck && AllBodiesAreStill()))
                 {
                     _timerSuccess -= elapsedTime;
-                    _timerFailure = 5.0f;
+                    _timerFailure = Dashboard.ThresholdTimer_Failure;
                     if (_timerSuccess <= 0)
                     {
                         bool isCool = false;
@@ -102,16 +102,16 @@ namespace PhysicsDemolition
                         // Worked example: a usage time of 0.5 sets only isSingle, 800 sets only
                         // isFast, and 1300 or more leaves both false; isCool stays false on this
                         // path.
-                        if (((GameplayScreen)_gameScreen).WeaponUsageTime <= 1f)
+                        if (((GameplayScreen)_gameScreen).WeaponUsageTime <= Dashboard.WeaponUsageTimeForSingleItem)
                         {
                             isSingle = true;
                         }
-                        else if (((GameplayScreen)_gameScreen).WeaponUsageTime < 1300f)
+                        else if (((GameplayScreen)_gameScreen).WeaponUsageTime < Dashboard.WeaponUsageTimeForWipeout)
                         {
                             isFast = true;
                         }
                         OnLevelPassed(isCool, isSingle, isFast);
-                        _timerSuccess = 1.0f;
+                        _timerSuccess = Dashboard.ThresholdTimer_Success;
                     }
                 }
             }
@@ -123,7 +123,7 @@ namespace PhysicsDemolition
                     if (_timerFailure <= 0)
                     {
                         OnLevelFailed();
-                        _timerFailure = 5.0f;
+                        _timerFailure = Dashboard.ThresholdTimer_Failure;
                     }
                 }
             }
@@ -163,7 +163,7 @@ namespace PhysicsDemolition
             {
                 // A relevant body whose speed in simulator units is above 27 counts as still
                 // moving and stops the scan.
-                if (body.IsGameplayRelevant && body.LinearVelocity.Length() > 27f)
+                if (body.IsGameplayRelevant && body.LinearVelocity.Length() > Dashboard.ThresholdSpeedOfStillness)
                 {
                     isWinConditionMet = false;
                     break;
