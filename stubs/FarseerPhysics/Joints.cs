@@ -54,11 +54,12 @@ namespace FarseerGames.FarseerPhysics.Dynamics.Joints
         internal void Check(float dt)
         {
             if (Aether == null) { return; }
-            float jointError = Aether.GetReactionForce(1f / dt).Length() * ReferenceStep * ReferenceStep * Units.PixelsPerMetre;
+            Vector2 reactionForce = Aether.GetReactionForce(1f / dt);
+            float jointError = reactionForce.Length() * ReferenceStep * ReferenceStep * Units.PixelsPerMetre;
             if (jointError <= Breakpoint) { return; }
             // A joint that breaks in a step did not hold in it: give back the impulse it applied, so a bomb
             // that snaps a weld or chain still throws the bodies (Farseer's soft joints let them part).
-            Vector2 impulse = Aether.GetReactionForce(1f / dt) * dt;
+            Vector2 impulse = reactionForce * dt;
             float angularImpulse = Aether.GetReactionTorque(1f / dt) * dt;
             Aether.BodyB.ApplyLinearImpulse(-impulse, Aether.WorldAnchorB);
             Aether.BodyB.ApplyAngularImpulse(-angularImpulse);
