@@ -130,25 +130,22 @@ namespace PhysicsDemolition.Tests
 
         public static T Field<T>(object target, string name)
         {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, AnyInstance | BindingFlags.DeclaredOnly);
-                if (field != null)
-                    return (T)field.GetValue(target);
-            }
-            throw new MissingFieldException(target.GetType().Name, name);
+            return (T)FieldOf(target, name).GetValue(target);
         }
 
         public static void SetField(object target, string name, object value)
+        {
+            FieldOf(target, name).SetValue(target, value);
+        }
+
+        // The named instance field, private ones of base classes included.
+        static FieldInfo FieldOf(object target, string name)
         {
             for (Type type = target.GetType(); type != null; type = type.BaseType)
             {
                 FieldInfo field = type.GetField(name, AnyInstance | BindingFlags.DeclaredOnly);
                 if (field != null)
-                {
-                    field.SetValue(target, value);
-                    return;
-                }
+                    return field;
             }
             throw new MissingFieldException(target.GetType().Name, name);
         }
